@@ -1,0 +1,165 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+
+namespace AgentService.Agent.Knowledge {
+    [Serializable()]
+    public class KnowledgeCollection : ICollection, IEnumerator {
+        static readonly int InitialDimension = 10;
+        private Knowledge[] items;
+        private int incFactor = 2;
+        private int size = 0;
+        //Iterator
+        private int index = 0;
+
+        public KnowledgeCollection() {
+            items = new Knowledge[KnowledgeCollection.InitialDimension];
+            index = -1;
+        }
+
+        public KnowledgeCollection(int initialDimension) {
+            if (initialDimension > 0) {
+                items = new Knowledge[initialDimension];
+            } else {
+                items = new Knowledge[KnowledgeCollection.InitialDimension];
+            }
+            index = -1;
+        }
+
+        public KnowledgeCollection(int initialDimension, int incFactor) {
+            if (initialDimension > 0) {
+                items = new Knowledge[initialDimension];
+            } else {
+                items = new Knowledge[KnowledgeCollection.InitialDimension];
+            }
+            if (incFactor > 0) {
+                this.incFactor = incFactor;
+            }
+            index = -1;
+        }
+
+        //-------------------------------------------- ICollection ---------------------------------
+        #region ICollection mebers
+
+        //------------------------------------------- Properties -----------------------------------
+        public int Count {
+            get { return size; }
+        }
+
+        public bool IsSynchronized {
+            get { return false; }
+        }
+
+        public object SyncRoot {
+            get { return null; }
+        }
+        #endregion
+        //------------------------------------------- Methods --------------------------------------
+        public void CopyTo(Array array, int index) {
+            if (array == null)
+                throw new ArgumentNullException("array", "the argument cannot be null");
+            if (index < 0)
+                throw new ArgumentOutOfRangeException("index", index, "the index must be >= 0");
+            if (array.Length <= index)
+                throw new ArgumentOutOfRangeException("index", index, "index is greater then array Size");
+            if (array.Length < index + size)
+                throw new ArgumentOutOfRangeException("index", index, "the index value is too forward for the insertion of the elements in the collection");
+            if (array.Rank != 1)
+                throw new ArgumentOutOfRangeException("array", array, "the array has more than one dimension");
+            for (int i = 0; i < size; i++)
+                array.SetValue(items[i], index + i);
+        }
+
+        public IEnumerator GetEnumerator() {
+            Reset();
+            return this;
+        }
+
+        //------------------------------------------- IEnumerator ----------------------------------
+        public object Current {
+            get {
+                if (index < size && index > -1)
+                    return items[index];
+                else
+                    return null;
+            }
+        }
+
+        public void Reset() {
+            index = -1;
+        }
+
+        //Switch to the next element in the collection
+        public bool MoveNext() {
+            index++;
+            return index < size;
+        }
+
+        //--------------------------------------------------- Collection ----------------------------
+        public void Add(Knowledge item) {
+            // To avoid null references exception
+            if (item == null)
+                throw new ArgumentNullException("item", "cannot Add a null item");
+
+            if (size >= items.Length) {
+                // We have to create other array of major capacity
+                Knowledge[] aux = new Knowledge[size * incFactor];
+                int i;
+                for (i = 0; i < size; i++)
+                    aux[i] = items[i];
+                aux[i] = item;
+                size = i + 1;
+                items = aux;
+            } else {
+                items[size++] = item;
+            }
+        }
+
+        public void Remove(Knowledge item) {
+            if (item != null) {
+                int fst = size;
+                int actualSize = size;
+                // This for statement moves all items in the array a position to left
+                for (int i = 0; i < size; i++) {
+                    // This if statement detect the existence of the item in the array,
+                    // and makr the position were it was found
+                    if (items[i] == item && fst == size) {
+                        fst = i;
+                        actualSize--;
+                    }
+                    if (fst < i) {
+                        items[fst++] = items[i];
+                    }
+                }
+                size = actualSize;
+            }
+        }
+
+        public bool Contains(Knowledge item) {
+            return IndexOf(item) != -1;
+        }
+
+        public int IndexOf(Knowledge item) {
+            int found = -1;
+            for (int i = 0; i < size; i++)
+                if (items[i] == item)
+                    found = i;
+            return found;
+        }
+
+        public Knowledge this[int index] {
+            get {
+                if (index >= size)
+                    throw new IndexOutOfRangeException(string.Format("index {0} is greater or equal than the collection Size [{1}]", index, size));
+                return items[index];
+            }
+            set {
+                if (index >= size)
+                    throw new IndexOutOfRangeException(string.Format("index {0} is greater or equal than the collection Size [{1}]", index, size));
+                if (value == null)
+                    throw new NullReferenceException("Cannot insert a null item into the collection");
+                items[index] = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace AgentService.Agent.Knowledge
+{
+    internal delegate void KnowledgeChangedDelegate(object sender);
+}

@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using System.Collections;
+using System.Reflection;
+using System.Runtime.Serialization;
+
+namespace AgentService.Platform
+{
+	/// <summary>
+	/// Virtual assembly binder
+	/// Used to bind types dynamically without knowing of the assembly
+	/// </summary>
+	public class ASBinder : SerializationBinder
+	{
+		public override Type BindToType(string assemblyName, string typeName)   
+		{
+			Type typeToDeserialize = null;   
+			string assemVer = assemblyName.Split(',')[0];
+			
+			//Search all assemblies in the current executing directory
+			string[] files = Directory.GetFiles(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath),"*.dll");
+			ArrayList assemblies = new ArrayList();
+			foreach(string file in files)
+				assemblies.Add(Assembly.LoadFrom(file));
+			
+			foreach(Assembly assem in assemblies) 
+			{     
+				if(assemVer == assem.FullName.Split(',')[0])     
+				{       
+					typeToDeserialize = assem.GetType(typeName);       
+					break;     
+				}   
+			}   
+			return typeToDeserialize;
+		}
+	} // ASBinder
+}

@@ -1,0 +1,92 @@
+using AgentService.Platform;
+using AgentService.Platform.AMS;
+using AgentService.Platform.Modules;
+using AgentService.Agent;
+using AgentService.Agent.Runtime;
+using AgentService.Domain;
+namespace AgentService.Platform.MTS
+{
+    public class MTS
+        : Agent.Agent, IMTSGateway
+    {
+        IPlatform platform;
+
+        public MTS(IPlatform platform)
+        {
+            this.platform = platform;
+            aid = new AID(this.platform.mtsName, 
+                          this.platform.Description.Name);
+
+        }
+
+        public bool Register(AID aid)
+        {
+            return platform.Messaging.CreateAgentQueue(aid);
+        }
+
+        public bool Deregister(AID aid)
+        {
+            return platform.Messaging.RemoveAgentQueue(aid);
+        }
+
+        public bool HasMessages(AID aid)
+        {
+            bool success = false;
+            lock (this)
+            {
+                success = platform.Messaging.HasMessages(aid);
+            }
+            return success;
+        }
+
+        public bool SendMessage(AgentMessage message)
+        {
+            bool success = false;
+            lock (this)
+            {
+                success = platform.Messaging.SendMessage(message);
+                if (!success)
+                {
+                    IModuleError merr = platform.Messaging.GetLastError();
+                }
+            }
+            return success;
+        }
+
+        public AgentMessageCollection GetMessages(AID aid, MessageFilter filter, int max, bool bRemove)
+        {
+
+            AgentMessageCollection ret = null;
+            lock (this)
+            {
+                ret = platform.Messaging.GetMessages(aid, filter, max, bRemove);
+                return ret;
+            }
+        }
+
+        public AgentMessage GetMessage(AID aid, MessageFilter filter, bool bRemove)
+        {
+
+            AgentMessage ret = null;
+            lock (this)
+            {
+                ret = platform.Messaging.GetMessage(aid, filter, bRemove);
+                return ret;
+            }
+        }
+
+        public bool RemoveMessage(AID aid, AgentMessage message)
+        {
+            lock (this)
+            {
+                return platform.Messaging.RemoveMessage(aid, message);
+            }
+        }
+
+        public void DispatchMessage(AgentMessage msg)
+        {
+        }
+
+
+    }
+}
