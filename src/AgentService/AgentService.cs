@@ -5,13 +5,9 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Xml.XPath;
 using AgentService.Agent;
-using AgentService.Agent.Behaviours;
 using AgentService.Platform.AMS;
 using AgentService.Platform.DF;
-using AgentService.Platform.FIPA;
-using AgentService.Platform.MTP;
 using AgentService.Platform.Configuration;
-using CompactFormatterPlus;
 
 namespace AgentService.Platform.Configuration
 {

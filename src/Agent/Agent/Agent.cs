@@ -7,12 +7,10 @@ using System.Reflection;
 using AgentService.Generic;
 using AgentService.Agent.Behaviour;
 using AgentService.Agent.Runtime;
-using AgentService.Agent.Exceptions;
 using AgentService.Agent.Knowledge;
 using AgentService.Platform.AMS;
 using AgentService.Platform.MTS;
 using AgentService.Platform.Modules;
-using AgentService.Platform.LogService;
 using System.IO;
 
 #endregion

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Xml.Serialization;
 
-using AgentService.Platform.Exceptions;
 using AgentService.Platform.Modules;
 using AgentService.Agent;
 using AgentService.Platform.AMS;

@@ -3,7 +3,6 @@ using AgentService.Platform.AMS;
 using AgentService.Platform.Modules;
 using AgentService.Agent;
 using AgentService.Agent.Runtime;
-using AgentService.Domain;
 namespace AgentService.Platform.MTS
 {
     public class MTS

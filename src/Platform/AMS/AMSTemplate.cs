@@ -8,7 +8,6 @@ using AgentService.Agent;
 using AgentService.Agent.Behaviour;
 using AgentService.Agent.Knowledge;
 using AgentService.Agent.Runtime;
-using AgentService.Domain;
 #endregion
 namespace AgentService.Platform.AMS
 {

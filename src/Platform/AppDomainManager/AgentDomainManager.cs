@@ -3,10 +3,8 @@ using System.Security;
 
 using AgentService.Agent;
 using AgentService.Platform;
-using AgentService.Platform.Utility;
 using AgentService.Agent.Behaviour;
 using AgentService.Agent.Knowledge;
-using AgentService.Agent.Exceptions;
 
 namespace AgentService.Agent.Runtime 
 {

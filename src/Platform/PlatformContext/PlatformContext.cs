@@ -124,6 +124,11 @@ namespace  AgentService.Platform
 			}
 		}
 
+		public void PostCommand(PlatformCommand cmd)
+		{
+			((Platform)this.platform).commandContext.PostCommand(cmd);
+		}
+
 		public int AddEvent(string evtName)
 		{
 			lock( this.customEventMap.SyncRoot )

@@ -9,8 +9,6 @@ namespace AgentService.Platform.AMS
     using AgentService.Platform;
     using AgentService.Platform.Modules;
     using AgentService.Platform.MTS;
-    using AgentService.Platform.Tasks;
-    using AgentService.Agent.ModelSupport;
     using AgentService.Agent.Behaviour;
 
 	/// <summary>

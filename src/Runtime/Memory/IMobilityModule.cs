@@ -4,10 +4,8 @@ namespace AgentService.Platform.Modules
 
 	using AgentService.Agent;
 	using AgentService.Agent.Behaviour;
-	using AgentService.Agent.Behaviour.Persistence;
 	using AgentService.Platform.MTS;
 	using AgentService.Platform.AMS;
-	using AgentService.Platform.Tasks;
 	using AgentService.Agent.Runtime;
 
 	public delegate void MobilityEventHandler(AgentPersistent persistedAgent, int ticket);

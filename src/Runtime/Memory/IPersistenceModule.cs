@@ -4,7 +4,6 @@ namespace AgentService.Platform.Modules
     using AgentService.Agent.Runtime;
     using AgentService.Platform;
     using AgentService.Platform.AMS;
-    using AgentService.Agent.Behaviour.Persistence;
 	using AgentService.Agent.Behaviour;
     using AgentService.Agent.Knowledge;
 

@@ -10,7 +10,6 @@ namespace AgentService.Platform
     using AgentService.Platform.Configuration;
     using AgentService.Platform.Modules;
     using AgentService.Platform.MTS;
-    using AgentService.Platform.Tasks;
     
 	/// <summary>
 	/// Provides description about a particular platform. 

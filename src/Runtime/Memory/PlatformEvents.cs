@@ -3,7 +3,6 @@ namespace AgentService.Platform
 	using System;
 
 	using AgentService.Agent.Behaviour;
-	using AgentService.Agent.Behaviour.Persistence;
 	using AgentService.Agent.Runtime;
 	using AgentService.Platform.AMS;
 

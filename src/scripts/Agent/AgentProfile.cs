@@ -5,7 +5,6 @@ namespace AgentService.Agent
 
 	using AgentService.Platform.AMS;
 	using AgentService.Platform.Modules;
-	using AgentService.Platform.Agent;
 
 	[Serializable]
 	public class AgentProfile : ISerializable

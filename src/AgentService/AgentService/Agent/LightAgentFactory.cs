@@ -4,7 +4,6 @@ using System.Globalization;
 
 using AgentService.Agent;
 using AgentService.Agent.Behaviour;
-using AgentService.Agent.Interaction;
 using AgentService.Agent.Knowledge;
 using AgentService.Platform;
 using AgentService.Platform.AMS;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Threading;
-using AgentService.Configuration;
 using AgentService.Agent;
 using AgentService.Agent.Runtime;
 using AgentService.Agent.Knowledge;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Runtime.Serialization.Formatters.Binary;
 using AgentService.Generic;
 using AgentService.Platform.Modules;
-using AgentService.Platform.Container;
 
 namespace AgentService.Platform.Configuration
 {

@@ -55,6 +55,16 @@ namespace AgentService.Platform {
 		/// </summary>
 		internal object activeHandle = new object();
 
+		/// <summary>
+		/// the running state of the platform
+		/// </summary>
+		public static readonly PlatformState AP_ACTIVE = PlatformState.Running;
+
+		/// <summary>
+		/// the controller executing the commands posted to the platform
+		/// </summary>
+		internal ICommandContext commandContext;
+
 		#endregion
 
 		#region DEFAULT PATHS AND FILES
@@ -454,7 +464,7 @@ namespace AgentService.Platform {
 						InstallationInfo installInfo = null;
 						string installInfoDir=Path.Combine(conf.BaseDirPath,conf.AdditionalModulesConfPath);
 						console.WriteMessage(string.Format("Installing Module {0}...",modInfo.FullTypeName));
-						if(module.Install(context,modInfo,out installInfo))
+						if(module.Install(context,modInfo,ref installInfo))
 						{
 							string key = repository.Add(installInfo);
 							modInfo.Key=key;
@@ -524,7 +534,7 @@ namespace AgentService.Platform {
 			}
 			InstallationInfo installInfo = null;
 			string installInfoDir=Path.Combine(conf.BaseDirPath,conf.CoreModulesConfPath);
-			if(module.Install(context,modInfo,out installInfo))
+			if(module.Install(context,modInfo,ref installInfo))
 			{
 				string key = repository.Add(installInfo);
 				modInfo.Key=key;
@@ -1156,7 +1166,7 @@ namespace AgentService.Platform {
 			}
 			if(!bResult)
 			{
-				agentFactory=new DefaultAgentFactory(this);
+				agentFactory=new LightAgentFactory(this);
 				bResult=true;
 			}
 

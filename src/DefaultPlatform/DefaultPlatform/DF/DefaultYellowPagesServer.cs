@@ -8,7 +8,6 @@ using AgentService.Agent.Runtime;
 using System.Threading;
 using AgentService.Platform.MTS;
 using System.Xml.Linq;
-using AgentService.Platform.Configurations;
 using System.Xml.Serialization;
 using System.Xml;
 using AgentService.Platform.Modules;
@@ -221,7 +220,7 @@ namespace AgentService.Platform.DF
             int sentMessage = 0;
             foreach (RemotePlatform platform in platforms.Platforms)
             {
-                if (platform.TypeOfPlatform == Platform.MTS.PlatformType.Platform)
+                if (platform.TypeOfPlatform == PlatformType.Platform)
                 {
                     AID to = new AID("df", platform.Name);
                     AgentMessage message = new AgentMessage();

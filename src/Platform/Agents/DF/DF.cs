@@ -7,7 +7,6 @@ using AgentService.Platform.AMS;
 using AgentService.Platform.MTS;
 using AgentService.Platform.Modules;
 using AgentService.Platform.Modules.Default;
-using AgentService.Platform.Utility;
 
 namespace AgentService.Platform.DF
 {

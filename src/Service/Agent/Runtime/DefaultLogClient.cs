@@ -151,7 +151,7 @@ namespace AgentService.Agent.Runtime
 		/// Bind the logging client to the agent
 		/// </summary>
 		/// <param name="proxy"></param>
-		public void BindEvents(AgentService.Agent.IAgentEventProxy proxy)
+		public void BindEvents(IAgentEventProxy proxy)
 		{
 			// bind the logging session to the activated/released agent events
 			proxy.OnActivateAgent	+= new AgentDelegate(this.doOpenSession);
@@ -159,7 +159,7 @@ namespace AgentService.Agent.Runtime
 		}
 
 
-		public void UnbindEvents(AgentService.Agent.IAgentEventProxy proxy)
+		public void UnbindEvents(IAgentEventProxy proxy)
 		{
 			proxy.OnActivateAgent	-= new AgentDelegate(this.doOpenSession);
 			proxy.OnReleaseAgent	-= new AgentDelegate(this.doCloseSession);

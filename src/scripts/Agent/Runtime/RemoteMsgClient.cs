@@ -9,14 +9,11 @@ namespace AgentService.Agent.Runtime
 	using System.Threading;
 	using System.Runtime.CompilerServices;
 
-	using AgentService.Platform.Agent;
 	using AgentService.Platform.AMS;
 	using AgentService.Platform.Modules;
 	using AgentService.Platform.MTS;
 	using AgentService.Platform.Modules.Default;
 	using AgentService.Ontology;
-	using AgentService.UtilityServices;
-	using AgentService.Network;
 
 	[ServiceBehavior(ConcurrencyMode=ConcurrencyMode.Multiple,
 	InstanceContextMode=InstanceContextMode.Single,

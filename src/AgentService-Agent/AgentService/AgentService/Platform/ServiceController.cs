@@ -7,7 +7,6 @@ using AgentService.Platform;
 using AgentService.Platform.AMS;
 using AgentService.Platform.DF;
 using AgentService.Platform.MTS;
-using AgentService.Platform.Util;
 using AgentService.Agent.Runtime;
 using AgentService.Platform.Modules;
 

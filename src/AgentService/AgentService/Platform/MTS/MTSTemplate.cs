@@ -1,7 +1,6 @@
 using System;
 using AgentService.Agent;
 using AgentService.Agent.Runtime;
-using AgentService.Agent.Interaction;
 using AgentService.Platform;
 
 namespace AgentService.Platform.MTS

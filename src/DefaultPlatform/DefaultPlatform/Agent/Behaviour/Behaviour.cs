@@ -1,10 +1,8 @@
 using System;
 using System.Threading;
-using AgentService.Platform.SemanticLayer;
 using AgentService.Agent.Knowledge;
 using AgentService.Agent.Runtime;
 using AgentService.Platform.MTS;
-using AgentService.Agent.Semantic.Ontologies;
 
 namespace AgentService.Agent.Behaviour
 {

@@ -29,6 +29,7 @@ namespace AgentService.Agent.Runtime
 		#region Publics
 		protected string convId;
 		public string ConvId { get { return convId; } }
+		public ConvMessageFilter(string convId) : base(msg => msg.ConversationId == convId) { this.convId = convId; }
 		#endregion
 	}
 }

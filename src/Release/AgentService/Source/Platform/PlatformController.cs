@@ -8,15 +8,11 @@ using System.Runtime.Remoting.Channels.Tcp;
 using System.Security.Policy;
 using System.Threading;
 
-using AgentService.Agents;
 
-using AgentService.Platform.Agents;
 using AgentService.Platform.Configuration;
 using AgentService.Platform.Modules;
-using AgentService.Platform.Services;
 using AgentService.Platform.Commands;
 
-using AgentService.WCFServer.Service;
 
 #region AgentService Framework
 namespace AgentService.Platform
@@ -381,6 +377,7 @@ namespace AgentService.Platform
             if(!bBound)
             {
                 platform = new Platform(configFile,managerFactory,console,fileSystem, out platformToken);
+                platform.commandContext = this;
                 modules = new ModuleController(platform);
                 services = new ServiceController(platform);
                 cmdQueue = new LinkedCommandQueue();

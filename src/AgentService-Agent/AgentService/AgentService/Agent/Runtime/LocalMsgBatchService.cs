@@ -10,7 +10,6 @@ using AgentService.Ontology;
 using AgentService.Platform;
 using AgentService.Platform.AMS;
 using AgentService.Platform.MTS;
-using AgentService.Platform.Util;
 using AgentService.Platform.DF;
 
 namespace AgentService.Agent.Runtime

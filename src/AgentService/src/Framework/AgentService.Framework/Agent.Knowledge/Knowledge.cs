@@ -9,8 +9,6 @@ using AgentService.Platform.Modules;
 
 namespace AgentService.Agent.Knowledge
 {
-	public delegate object KnowledgeChangedDelegate(KnowledgePersistent knwPersistent);
-
 	[Serializable]
 	public class KnowledgePersistent : ISerializable
 	{

@@ -5,8 +5,6 @@ using System.ServiceModel.Description;
 using AgentService;
 using AgentService.Platform;
 using AgentService.Platform.AMS;
-using AgentService.Platform.Behaviours;
-using AgentService.Platform.Security;
 using AgentService.Platform.Commands;
 using AgentService.Platform.Modules;
 using AgentService.Platform.MTS;

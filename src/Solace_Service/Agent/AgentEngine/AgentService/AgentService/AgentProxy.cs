@@ -4,7 +4,6 @@ using AgentService.Platform;
 using AgentService.Platform.Modules;
 using AgentService.Agent.Knowledge;
 using AgentService.Platform.AMS;
-using AgentService.Platform.Helpers;
 using AgentService.Platform.MTS;
 using System.IO;
 using System.Reflection;

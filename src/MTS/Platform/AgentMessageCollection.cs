@@ -1,0 +1,25 @@
+using System;
+using System.Collections;
+
+namespace AgentService.Platform.MTS
+{
+	/// <summary>
+	/// Represents a collection of messages
+	/// </summary>
+	[Serializable]
+	public class AgentMessageCollection : CollectionBase
+	{
+		/// <summary>
+		/// Gets the message at the given position
+		/// </summary>
+		public AgentMessage this[int index] { get { return (AgentMessage)List[index]; } }
+		/// <summary>
+		/// Adds a message
+		/// </summary>
+		public void Add(AgentMessage message) { List.Add(message); }
+		/// <summary>
+		/// Removes a message
+		/// </summary>
+		public void Remove(AgentMessage message) { List.Remove(message); }
+	}
+}

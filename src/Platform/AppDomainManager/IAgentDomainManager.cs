@@ -1,0 +1,9 @@
+namespace AgentService.Agent.Runtime
+{
+	/// <summary>
+	/// The manager of the application domains that agents run in
+	/// </summary>
+	public interface IAgentDomainManager
+	{
+	}
+}
