@@ -9,7 +9,8 @@ namespace AgentService
 	/// The AgentService platform starter.
 	///   asdrv install &lt;install file&gt;    installs a platform
 	///   asdrv uninstall &lt;install file&gt;  uninstalls it
-	///   asdrv                           binds to the platform installed in the folder of asdrv.exe
+	///   asdrv                           binds to the platform installed in the folder of asdrv.exe,
+	///                                   starts and runs it, and shuts it down at the end of its input
 	/// </summary>
 	public static class Program
 	{
@@ -27,7 +28,12 @@ namespace AgentService
 					return controller.Uninstall(args[1], factory) ? 0 : 1;
 				default:
 					controller.BindToPlatform(Path.Combine(Platform.Platform.ConfDir, Platform.Platform.DefaultConfigurationFile), factory);
-					return controller.PlatformState == PlatformState.Idle ? 0 : 1;
+					if (controller.PlatformState != PlatformState.Idle) return 1;
+					controller.StartPlatform();
+					controller.RunPlatform();
+					while (Console.In.ReadLine() != null) { }
+					controller.ShutdownPlatform();
+					return 0;
 			}
 		}
 	}

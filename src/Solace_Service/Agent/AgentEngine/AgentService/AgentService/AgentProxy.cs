@@ -194,7 +194,7 @@ namespace AgentService.Agent.Runtime
 			//bind agent to platform
 			IMsgClient msgcli = new DefaultMsgClient(agent, mts);
 			ILogClient logcli = new DefaultLogClient(agent.AID, log, agent.GetHashCode());
-			IPersistenceClient persistcli = new DefaultPersistenceClient();
+			IPersistenceClient persistcli = platform.Persistence.CreateClient(agent.AID);
 			IYellowPagesClient ypagescli = new DefaultYellowPagesClient(agent.AID, yps);
 			IWhitePagesClient wpagescli = new DefaultWhitePagesClient(agent.AID, wps);
 			IAgentConsole blackboard = platform.Console.BlackBoard;

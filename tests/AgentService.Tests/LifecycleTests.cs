@@ -1,0 +1,104 @@
+using System.IO;
+using AgentService.Platform;
+using AgentService.Platform.Configuration;
+using Xunit;
+
+namespace AgentService.Tests
+{
+    public class LifecycleTests
+    {
+        [Fact]
+        public void FirstBindInstallsTheCoreModulesAndTheNextBindsTheRepository()
+        {
+            using (Installed p = new Installed())
+            {
+                StringWriter first = new StringWriter();
+                PlatformController controller = p.Bind(first);
+                Assert.Contains("Installing Core Modules...", first.ToString());
+                Assert.Equal(4, Occurrences(first.ToString(), "type : AgentService.Platform.Modules.Default."));
+                Assert.True(File.Exists(Path.Combine(p.BaseDir, "conf/install.rep")));
+                controller.StartPlatform();
+                controller.ShutdownPlatform();
+
+                StringWriter second = new StringWriter();
+                Assert.Equal(PlatformState.Idle, p.Bind(second).PlatformState);
+                Assert.Contains("Binding installation information repository..... [OK]", second.ToString());
+            }
+        }
+
+        [Fact]
+        public void StartLoadsTheFourModulesAndAMissingModuleTypeRollsBackToIdle()
+        {
+            using (Installed p = new Installed())
+            {
+                StringWriter output = new StringWriter();
+                PlatformController controller = p.Bind(output);
+                controller.StartPlatform();
+                Assert.Equal(PlatformState.Ready, controller.PlatformState);
+                foreach (string module in new[] { "DefaultStorage", "DefaultMessaging", "DefaultPersistence", "DefaultLogging" })
+                    Assert.Contains(".. " + module + " [OK]", output.ToString());
+                Assert.Contains("Platform ready.", output.ToString());
+                controller.ShutdownPlatform();
+
+                File.WriteAllText(p.ConfPath, File.ReadAllText(p.ConfPath).Replace("Default.LoggingModule", "Default.NoSuchModule"));
+                PlatformController broken = p.Bind(new StringWriter());
+                broken.StartPlatform();
+                Assert.Equal(PlatformState.Idle, broken.PlatformState);
+            }
+        }
+
+        [Fact]
+        public void RunStopRunShutdownAndRestart()
+        {
+            using (Installed p = new Installed())
+            {
+                StringWriter output = new StringWriter();
+                PlatformController controller = p.Bind(output);
+                controller.StartPlatform();
+                controller.RunPlatform();
+                Assert.Equal(PlatformState.Running, controller.PlatformState);
+                Assert.Contains("Platform Running", output.ToString());
+
+                controller.StopPlatform();
+                Assert.Equal(PlatformState.Ready, controller.PlatformState);
+                Assert.Contains("Platform Stopped [ready mode].", output.ToString());
+
+                controller.RunPlatform();
+                Assert.Equal(PlatformState.Running, controller.PlatformState);
+
+                controller.ShutdownPlatform();
+                Assert.Equal(PlatformState.Idle, controller.PlatformState);
+                Assert.Contains("Platform shut down.", output.ToString());
+                Assert.False(new XmlManagerFactory().CreateConfigurationManager(p.ConfPath).Read().IsFirstStart);
+
+                controller.StartPlatform();
+                controller.RestartPlatform();
+                Assert.Equal(PlatformState.Ready, controller.PlatformState);
+                controller.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
+        public void ANewControllerOnTheSameFolderResumesThePlatform()
+        {
+            using (Installed p = new Installed())
+            {
+                PlatformController first = p.Bind(new StringWriter());
+                first.StartPlatform();
+                first.RunPlatform();
+                first.ShutdownPlatform();
+
+                PlatformController second = p.Bind(new StringWriter());
+                second.StartPlatform();
+                second.RunPlatform();
+                Assert.Equal(PlatformState.Running, second.PlatformState);
+                second.ShutdownPlatform();
+            }
+        }
+
+        static int Occurrences(string text, string part)
+        {
+            return (text.Length - text.Replace(part, "").Length) / part.Length;
+        }
+    }
+}
