@@ -46,6 +46,18 @@ namespace AgentService.Tests
             return controller;
         }
 
+        /// <summary>
+        /// A controller running the platform, with the tests' own agents uploaded
+        /// </summary>
+        public PlatformController Run(TextWriter output)
+        {
+            PlatformController controller = Bind(output);
+            controller.StartPlatform();
+            controller.Modules.UpLoadAssembly(Path.Combine(Home, "AgentService.Tests.dll"), true);
+            controller.RunPlatform();
+            return controller;
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Folder, true); } catch (IOException) { }

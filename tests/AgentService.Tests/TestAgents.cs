@@ -30,7 +30,9 @@ namespace AgentService.Tests
             Owner.LockKnowledge(this, counter);
             counter["count", this] = (int)counter["count", this] + 1;
             counter.Update(this);
+            Runtime.Console.AppendMessage("counted " + counter["count", this]);
             Owner.ReleaseKnowledge(this);
+            Runtime.LogSvc.Append(AgentService.Platform.Modules.LoggingLevel.Info, "counted");
         }
     }
 
@@ -45,6 +47,99 @@ namespace AgentService.Tests
         {
             factoryContext.CreateKnowledge(typeof(CounterKnowledge), "counter", PersistenceMode.StrongPersistent);
             factoryContext.CreateBehaviour(typeof(CountingBehaviour), "count", "counter");
+        }
+
+        public override void Terminate() { }
+    }
+
+    /// <summary>
+    /// Writes a tick on the console every few milliseconds until it is stopped
+    /// </summary>
+    public class TickingBehaviour : Behaviour
+    {
+        public TickingBehaviour(string name) : base(name) { }
+
+        protected override void Run()
+        {
+            while (true)
+            {
+                Runtime.Console.AppendMessage("tick");
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+    }
+
+    [AgentBehaviours(typeof(TickingBehaviour))]
+    public class TickerAgent : AgentTemplate
+    {
+        public override void Initiate(IFactoryContext factoryContext)
+        {
+            factoryContext.CreateBehaviour(typeof(TickingBehaviour), "tick");
+        }
+
+        public override void Terminate() { }
+    }
+
+    /// <summary>
+    /// Searches the white pages for the counters and writes what it found
+    /// </summary>
+    public class SearchingBehaviour : Behaviour
+    {
+        public SearchingBehaviour(string name) : base(name) { }
+
+        protected override void Run()
+        {
+            Runtime.Console.AppendMessage("found " + Runtime.WPageSvc.Search("count.*").Length + " counters, exact "
+                + (Runtime.WPageSvc.SearchExact("counter1") != null));
+        }
+    }
+
+    [AgentBehaviours(typeof(SearchingBehaviour))]
+    public class SearcherAgent : AgentTemplate
+    {
+        public override void Initiate(IFactoryContext factoryContext)
+        {
+            factoryContext.CreateBehaviour(typeof(SearchingBehaviour), "search");
+        }
+
+        public override void Terminate() { }
+    }
+
+    /// <summary>
+    /// Sleeps a while, then writes that it is done
+    /// </summary>
+    public class SleepingBehaviour : Behaviour
+    {
+        public SleepingBehaviour(string name) : base(name) { }
+
+        protected override void Run()
+        {
+            System.Threading.Thread.Sleep(300);
+            Runtime.Console.AppendMessage(Name + " done");
+        }
+    }
+
+    /// <summary>
+    /// Waits for the termination of the behaviour "first", then writes so
+    /// </summary>
+    public class WaitingForFirstBehaviour : Behaviour
+    {
+        public WaitingForFirstBehaviour(string name) : base(name) { }
+
+        protected override void Run()
+        {
+            Runtime.Context.WaitForTermination("first");
+            Runtime.Console.AppendMessage(Name + " after first");
+        }
+    }
+
+    [AgentBehaviours(typeof(SleepingBehaviour), typeof(WaitingForFirstBehaviour))]
+    public class WaiterAgent : AgentTemplate
+    {
+        public override void Initiate(IFactoryContext factoryContext)
+        {
+            factoryContext.CreateBehaviour(typeof(SleepingBehaviour), "first");
+            factoryContext.CreateBehaviour(typeof(WaitingForFirstBehaviour), "second");
         }
 
         public override void Terminate() { }

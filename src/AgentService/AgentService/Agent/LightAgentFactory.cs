@@ -40,7 +40,7 @@ namespace AgentService.Agent
 				IAgent agent;
 				string templatePath = template.AssemblyName + ".dll";
 				// Load the necessary assembly
-				templatePath = platform.Configuration.BaseDirPath + "\\" + templatePath;
+				templatePath = System.IO.Path.Combine(platform.Configuration.BaseDirPath, templatePath);
 				Assembly templateAssembly = Assembly.LoadFrom(templatePath);
 				// Create an instance from the library
 				object instance = templateAssembly.CreateInstance(fullTemplateName, true, BindingFlags.CreateInstance, null, null, CultureInfo.CurrentCulture, null);

@@ -77,7 +77,17 @@ namespace AgentService.Platform.AMS
 		public override bool Equals(object obj)
 		{
 			AID other = obj as AID;
-			return other != null && other.name == name && other.hapName == hapName;
+			return !ReferenceEquals(other, null) && other.name == name && other.hapName == hapName;
+		}
+
+		public static bool operator ==(AID a, AID b)
+		{
+			return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
+		}
+
+		public static bool operator !=(AID a, AID b)
+		{
+			return !(a == b);
 		}
 
 		public override int GetHashCode()

@@ -1060,12 +1060,13 @@ namespace AgentService.Platform.AMS
         {
             lock (agents)
             {
-                foreach (Agent.Agent agent in agents)
+                for (int i = agents.Count - 1; i >= 0; i--)
                 {
+                    Agent.Agent agent = (Agent.Agent)agents[i];
                     agent.SuspendAllBehaviours();
                     agent.template.Terminate();
                     agent.RemoveAllBehaviours();
-                    Deregister(agent.AID, false);
+                    platform.onTerminateAgent(agent.AID);
                 }
             }
         }
@@ -1081,10 +1082,10 @@ namespace AgentService.Platform.AMS
                 if (index > -1)
                 {
                     agent = agents[index];
-                    index = waitingAgents.IndexOf(aid);
+                    index = suspendedAgents.IndexOf(aid);
                     if (index > -1)
                     {
-                        waitingAgents.Remove(aid);
+                        suspendedAgents.Remove(aid);
                         agent.State = AgentState.Active;
                         activeAgents.Add(aid);
                         agent.WakeUpAllBehaviours();

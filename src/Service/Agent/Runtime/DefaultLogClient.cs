@@ -104,7 +104,7 @@ namespace AgentService.Agent.Runtime
 						bOpen = false;
 					}
 					else
-						throw new InvalidOperationException("Session is not yet opened");
+						writer.Close();
 				}
 
 				bClosed = true;

@@ -114,7 +114,7 @@ namespace AgentService.Platform
 							}
 						}
 					}
-					platform.AMS.Deregister(aid, false);
+					platform.onTerminateAgent(aid);
 				} 
 				catch(Exception e) 
 				{

@@ -1,0 +1,148 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using AgentService.Platform;
+using AgentService.Platform.AMS;
+using AgentService.Platform.Modules;
+using Xunit;
+
+namespace AgentService.Tests
+{
+    public class AgentTests
+    {
+        /// <summary>
+        /// The number of times the text stands in the output, read while agents write to it
+        /// </summary>
+        static int Count(StringWriter output, string text)
+        {
+            string all;
+            lock (output) all = output.ToString();
+            return (all.Length - all.Replace(text, "").Length) / text.Length;
+        }
+
+        static void WaitUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(25);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void UploadedAssembliesAreListedAndOnlyChangedInTheReadyState()
+        {
+            using (Installed p = new Installed())
+            {
+                PlatformController controller = p.Bind(new StringWriter());
+                controller.StartPlatform();
+                string assembly = Path.Combine(Installed.Home, "AgentService.Tests.dll");
+                Assert.Null(controller.Modules.UpLoadAssembly(assembly, false));
+                Assert.Contains(controller.Modules.GetStoredAssemblies(), a => a.Name == "AgentService.Tests");
+                Assert.Contains(controller.Modules.GetStoredAgentTemplates(), t => t.FullTypeName == typeof(TickerAgent).FullName);
+                Assert.Contains(controller.Modules.GetStoredBehaviours(), t => t.FullTypeName == typeof(TickingBehaviour).FullName);
+                Assert.Contains(controller.Modules.GetStoredKnowledges(), t => t.FullTypeName == typeof(CounterKnowledge).FullName);
+                Assert.Equal(4, controller.Modules.GetInstalledModules(false).Length);
+
+                controller.RunPlatform();
+                Assert.NotNull(controller.Modules.RemoveAssembly("AgentService.Tests.dll"));
+                controller.StopPlatform();
+                Assert.Null(controller.Modules.RemoveAssembly("AgentService.Tests.dll"));
+                Assert.Empty(controller.Modules.GetStoredAgentTemplates());
+                controller.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
+        public void AnAgentRunsItsBehaviourToItsEndAndLeavesTheWhitePages()
+        {
+            using (Installed p = new Installed())
+            {
+                StringWriter output = new StringWriter();
+                PlatformController controller = p.Run(output);
+                AID aid = controller.Services.CreateAgent(typeof(CounterAgent).FullName, "counter", null, false);
+                Assert.NotNull(aid);
+                Assert.NotNull(controller.Services.SearchExactAgent("counter"));
+                Assert.Null(controller.Services.CreateAgent(typeof(CounterAgent).FullName, "counter", null, false));
+                Assert.Null(controller.Services.CreateAgent("No.Such.Agent", "nobody", null, false));
+
+                controller.Services.ActivateAllAgents();
+                controller.Services.WaitForAllAgents();
+                Assert.Equal(1, Count(output, "[counter] counted 1"));
+                Assert.Null(controller.Services.SearchExactAgent("counter"));
+                Assert.Contains("counted", File.ReadAllText(Path.Combine(p.BaseDir, "logs", "counter@test.log")));
+                controller.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
+        public void SuspendedAgentsWakeUpAndKilledAgentsStop()
+        {
+            using (Installed p = new Installed())
+            {
+                StringWriter output = new StringWriter();
+                PlatformController controller = p.Run(output);
+                AID ticker = controller.Services.CreateAgent(typeof(TickerAgent).FullName, "ticker", null, false);
+                AID other = controller.Services.CreateAgent(typeof(TickerAgent).FullName, "other", null, false);
+                controller.Services.ActivateAgent(ticker, other);
+                WaitUntil(() => Count(output, "[ticker] tick") > 2);
+
+                controller.Services.SuspendAgent(ticker);
+                int suspended = Count(output, "[ticker] tick");
+                Thread.Sleep(200);
+                Assert.True(Count(output, "[ticker] tick") <= suspended + 1);
+
+                Assert.True(controller.Services.WakeUpAgent(new AID("ticker", "test")));
+                WaitUntil(() => Count(output, "[ticker] tick") > suspended + 3);
+
+                controller.Services.KillAgent(new AID("ticker", "test"));
+                Assert.Null(controller.Services.SearchExactAgent("ticker"));
+                int killed = Count(output, "[ticker] tick");
+                Thread.Sleep(200);
+                Assert.True(Count(output, "[ticker] tick") <= killed + 1);
+
+                controller.Services.KillEmAll();
+                Assert.Empty(controller.Services.GetRegisteredAgents());
+                controller.Services.WaitForAllAgents();
+                controller.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
+        public void WhitePagesAreSearchedFromTheControllerAndFromABehaviour()
+        {
+            using (Installed p = new Installed())
+            {
+                StringWriter output = new StringWriter();
+                PlatformController controller = p.Run(output);
+                AID counter1 = controller.Services.CreateAgent(typeof(CounterAgent).FullName, "counter1", null, false);
+                controller.Services.CreateAgent(typeof(CounterAgent).FullName, "counter2", null, false);
+                controller.Services.CreateAgent(typeof(SearcherAgent).FullName, "searcher", null, false);
+
+                Assert.Equal(2, controller.Services.SearchAgent("count.*").Length);
+                Assert.Equal(counter1, controller.Services.SearchExactAgent("counter1").AID);
+                Assert.Equal(counter1, controller.Services.GetAgentDescription(new AID("counter1", "test")).AID);
+                Assert.Equal(3, controller.Services.GetRegisteredAgents().Length);
+
+                controller.Services.ActivateAgent(new AID("searcher", "test"));
+                WaitUntil(() => Count(output, "[searcher] found 2 counters, exact True") == 1);
+                controller.ShutdownPlatform();
+            }
+        }
+    
+        [Fact]
+        public void ABehaviourWaitsForTheTerminationOfAnother()
+        {
+            using (Installed p = new Installed())
+            {
+                StringWriter output = new StringWriter();
+                PlatformController controller = p.Run(output);
+                controller.Services.CreateAgent(typeof(WaiterAgent).FullName, "waiter", null, false);
+                controller.Services.ActivateAllAgents();
+                controller.Services.WaitForAllAgents();
+                string all = output.ToString();
+                Assert.True(all.IndexOf("[waiter] first done") > -1);
+                Assert.True(all.IndexOf("[waiter] second after first") > all.IndexOf("[waiter] first done"));
+                controller.ShutdownPlatform();
+            }
+        }
+    }
+}
