@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using AgentService.Platform;
 using AgentService.Platform.Configuration;
 
@@ -9,8 +10,9 @@ namespace AgentService
 	/// The AgentService platform starter.
 	///   asdrv install &lt;install file&gt;    installs a platform
 	///   asdrv uninstall &lt;install file&gt;  uninstalls it
-	///   asdrv                           binds to the platform installed in the folder of asdrv.exe,
-	///                                   starts and runs it, and shuts it down at the end of its input
+	///   asdrv batch &lt;batch file&gt;       runs a batch on the platform installed in the folder of asdrv.exe
+	///   asdrv                           binds to that platform, starts and runs it, and reads platform
+	///                                   commands from its input; the end of the input shuts the platform down
 	/// </summary>
 	public static class Program
 	{
@@ -26,15 +28,27 @@ namespace AgentService
 					return controller.InstallPlatform(args[1], factory) ? 0 : 1;
 				case "uninstall":
 					return controller.Uninstall(args[1], factory) ? 0 : 1;
-				default:
-					controller.BindToPlatform(Path.Combine(Platform.Platform.ConfDir, Platform.Platform.DefaultConfigurationFile), factory);
-					if (controller.PlatformState != PlatformState.Idle) return 1;
-					controller.StartPlatform();
-					controller.RunPlatform();
-					while (Console.In.ReadLine() != null) { }
-					controller.ShutdownPlatform();
-					return 0;
 			}
+			controller.BindToPlatform(Path.Combine(Platform.Platform.ConfDir, Platform.Platform.DefaultConfigurationFile), factory);
+			if (controller.PlatformState != PlatformState.Idle) return 1;
+			if (mode == "batch")
+			{
+				new XmlBatch().Run(controller, args[1]);
+			}
+			else
+			{
+				controller.StartPlatform();
+				controller.RunPlatform();
+				controller.BindToInput(Console.In);
+				// a restart passes through Idle: the platform is shut down when it stays Idle
+				do
+				{
+					while (controller.PlatformState != PlatformState.Idle) Thread.Sleep(200);
+					Thread.Sleep(500);
+				} while (controller.PlatformState != PlatformState.Idle);
+			}
+			Environment.Exit(0);
+			return 0;
 		}
 	}
 }

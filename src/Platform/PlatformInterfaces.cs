@@ -28,10 +28,18 @@ namespace AgentService.Platform
 	}
 
 	/// <summary>
-	/// What a platform command is executed against
+	/// What a platform command is executed against: the controller of a platform
 	/// </summary>
 	public interface ICommandContext
 	{
+		PlatformState PlatformState { get; }
+		IPlatformDescription PlatformDescription { get; }
+		IConsole Console { get; }
+		IServiceController Services { get; }
+		void RunPlatform();
+		void StopPlatform();
+		void RestartPlatform();
+		void ShutdownPlatform();
 		/// <summary>
 		/// Queues a command for execution
 		/// </summary>

@@ -45,6 +45,8 @@ namespace AgentService.Platform.Commands {
 		}
 
 		public override void EnQueue(PlatformCommand command) {
+			if (command == null)
+				return;
 			if (size == 0) {
 				head = new CommandQueueNode(command,null);
 				tail = head;

@@ -1247,17 +1247,10 @@ namespace AgentService.Platform {
 				}
 			}
 			
-			if(bResume)
+			AgentPersistent p = null;
+			//retrieves the persistence information, if the AMS ever ran
+			if(bResume && persistence.ResumeAgent(this.AMS.AID,ref p))
 			{
-				AgentPersistent p = null;
-				//retrieves the persistence information
-				bool bStatus = persistence.ResumeAgent(this.AMS.AID,ref p);
-				if(!bStatus)
-				{
-					console.WriteError("Could not resume AMS!");
-					console.AppendMessage(".. [ERROR]");
-					return false;
-				}
 				this.AMS.ResumeFrom(p);
 			}
 			else//platform needs to initiate

@@ -385,6 +385,7 @@ namespace AgentService.Platform
                 cmdThread = new Thread(new ThreadStart(routeCommands));
 
                 bBound = true;
+                cmdThread.Start();
             }
         }
         /// <summary>
@@ -631,6 +632,7 @@ namespace AgentService.Platform
 			while(bRunShell)
 			{
 				PlatformCommand cmd = cmdParser.NextCommand();
+				bRunShell = cmd != null;
 				PostCommand(cmd);
 			}
 		}
@@ -657,6 +659,7 @@ namespace AgentService.Platform
 					{
 						cmd.Execute(this);
 					}
+					else console.WriteError("Command refused: not allowed while the platform is {0}", this.PlatformState);
 				}
 				cmdThread.Suspend();
 			}
@@ -696,8 +699,15 @@ namespace AgentService.Platform
 					{
 						cmdQueue.EnQueue(cmd);
 					}
-					if(cmdThread.ThreadState == ThreadState.Suspended)
-						cmdThread.Resume();
+					while(!cmdQueue.IsEmpty)
+					{
+						lock(cmdThread)
+						{
+							if(cmdThread.ThreadState == ThreadState.Suspended)
+								cmdThread.Resume();
+						}
+						Thread.Sleep(10);
+					}
 				}
 			}
 		}
