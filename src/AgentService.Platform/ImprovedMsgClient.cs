@@ -492,6 +492,7 @@ namespace AgentService.Agent.Runtime
             {
                 while (true)
                 {
+                    module.RegisterToIncomingMessage(new IncomingMessage(ActivateWaitForMessage),aid);
                     lock (this)
                     {
                         msg = mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false);
@@ -499,7 +500,6 @@ namespace AgentService.Agent.Runtime
                             return msg;
                     }
 
-                    module.RegisterToIncomingMessage(new IncomingMessage(ActivateWaitForMessage),aid);
                     autoEventWaitForMessage.WaitOne();
                 }
             }

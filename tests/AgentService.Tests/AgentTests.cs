@@ -32,7 +32,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                PlatformController controller = p.Bind(new StringWriter());
+                PlatformController controller = p.Bind(new SyncOutput());
                 controller.StartPlatform();
                 string assembly = Path.Combine(Installed.Home, "AgentService.Tests.dll");
                 Assert.Null(controller.Modules.UpLoadAssembly(assembly, false));
@@ -56,7 +56,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Run(output);
                 AID aid = controller.Services.CreateAgent(typeof(CounterAgent).FullName, "counter", null, false);
                 Assert.NotNull(aid);
@@ -78,7 +78,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Run(output);
                 AID ticker = controller.Services.CreateAgent(typeof(TickerAgent).FullName, "ticker", null, false);
                 AID other = controller.Services.CreateAgent(typeof(TickerAgent).FullName, "other", null, false);
@@ -111,7 +111,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Run(output);
                 AID counter1 = controller.Services.CreateAgent(typeof(CounterAgent).FullName, "counter1", null, false);
                 controller.Services.CreateAgent(typeof(CounterAgent).FullName, "counter2", null, false);
@@ -133,7 +133,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Run(output);
                 controller.Services.CreateAgent(typeof(WaiterAgent).FullName, "waiter", null, false);
                 controller.Services.ActivateAllAgents();

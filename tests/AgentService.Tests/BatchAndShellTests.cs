@@ -24,7 +24,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Bind(output);
                 new XmlBatch().Run(controller, Batch(p, Path.Combine(Installed.Home, "AgentService.Tests.dll"), typeof(CounterAgent).FullName, typeof(CounterAgent).FullName));
                 Assert.Contains("[agent0] counted 1", output.ToString());
@@ -39,13 +39,13 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Bind(output);
                 new XmlBatch().Run(controller, Batch(p, "NoSuch.dll", typeof(CounterAgent).FullName));
                 Assert.Contains("Some error occurred when uploading the assembly", output.ToString());
                 Assert.Equal(PlatformState.Idle, controller.PlatformState);
 
-                output = new StringWriter();
+                output = new SyncOutput();
                 controller = p.Bind(output);
                 new XmlBatch().Run(controller, Batch(p, Path.Combine(Installed.Home, "AgentService.Tests.dll"), "No.Such.Agent"));
                 Assert.Contains("Some error occurred while creating agents", output.ToString());
@@ -58,7 +58,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Run(output);
                 controller.BindToInput(new StringReader(string.Join("\n",
                     "create " + typeof(TickerAgent).FullName + " ticker",

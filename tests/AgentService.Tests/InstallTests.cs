@@ -47,7 +47,7 @@ namespace AgentService.Tests
         [Fact]
         public void UninstallOfAnUnreadableFileIsAborted()
         {
-            StringWriter output = new StringWriter();
+            StringWriter output = new SyncOutput();
             PlatformController controller = new PlatformController(output, output, TextReader.Null, new FileSystem(Installed.Home));
             Assert.False(controller.Uninstall(Path.Combine(Installed.Home, "no-such-install.xml"), new XmlManagerFactory()));
             Assert.Contains("Uninstall aborted", output.ToString());
@@ -58,12 +58,12 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 p.Bind(output);
                 Assert.Contains("Reading configuration file..... [OK]", output.ToString());
 
                 File.WriteAllText(p.ConfPath, "<PlatformConfiguration>");
-                output = new StringWriter();
+                output = new SyncOutput();
                 PlatformController broken = p.Bind(output);
                 Assert.Equal(PlatformState.ERROR, broken.PlatformState);
                 Assert.Contains("Platform not ready", output.ToString());

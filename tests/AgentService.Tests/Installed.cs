@@ -19,7 +19,7 @@ namespace AgentService.Tests
         public static readonly string Home = AppDomain.CurrentDomain.BaseDirectory;
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "as-" + Guid.NewGuid().ToString("N"));
         public readonly string BaseDir;
-        public readonly StringWriter Output = new StringWriter();
+        public readonly StringWriter Output = new SyncOutput();
         public bool Result;
 
         public Installed() : this(Modules) { }
@@ -62,5 +62,19 @@ namespace AgentService.Tests
         {
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
+    }
+}
+
+namespace AgentService.Tests
+{
+    /// <summary>
+    /// The output of a platform, written by its agents' threads while the test reads it
+    /// </summary>
+    public class SyncOutput : StringWriter
+    {
+        public override void Write(char value) { lock (this) base.Write(value); }
+        public override void Write(string value) { lock (this) base.Write(value); }
+        public override void Write(char[] buffer, int index, int count) { lock (this) base.Write(buffer, index, count); }
+        public override string ToString() { lock (this) return base.ToString(); }
     }
 }

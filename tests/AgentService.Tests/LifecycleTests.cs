@@ -12,7 +12,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter first = new StringWriter();
+                StringWriter first = new SyncOutput();
                 PlatformController controller = p.Bind(first);
                 Assert.Contains("Installing Core Modules...", first.ToString());
                 Assert.Equal(4, Occurrences(first.ToString(), "type : AgentService.Platform.Modules.Default."));
@@ -20,7 +20,7 @@ namespace AgentService.Tests
                 controller.StartPlatform();
                 controller.ShutdownPlatform();
 
-                StringWriter second = new StringWriter();
+                StringWriter second = new SyncOutput();
                 Assert.Equal(PlatformState.Idle, p.Bind(second).PlatformState);
                 Assert.Contains("Binding installation information repository..... [OK]", second.ToString());
             }
@@ -31,7 +31,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Bind(output);
                 controller.StartPlatform();
                 Assert.Equal(PlatformState.Ready, controller.PlatformState);
@@ -41,7 +41,7 @@ namespace AgentService.Tests
                 controller.ShutdownPlatform();
 
                 File.WriteAllText(p.ConfPath, File.ReadAllText(p.ConfPath).Replace("Default.LoggingModule", "Default.NoSuchModule"));
-                PlatformController broken = p.Bind(new StringWriter());
+                PlatformController broken = p.Bind(new SyncOutput());
                 broken.StartPlatform();
                 Assert.Equal(PlatformState.Idle, broken.PlatformState);
             }
@@ -52,7 +52,7 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                StringWriter output = new StringWriter();
+                StringWriter output = new SyncOutput();
                 PlatformController controller = p.Bind(output);
                 controller.StartPlatform();
                 controller.RunPlatform();
@@ -83,12 +83,12 @@ namespace AgentService.Tests
         {
             using (Installed p = new Installed())
             {
-                PlatformController first = p.Bind(new StringWriter());
+                PlatformController first = p.Bind(new SyncOutput());
                 first.StartPlatform();
                 first.RunPlatform();
                 first.ShutdownPlatform();
 
-                PlatformController second = p.Bind(new StringWriter());
+                PlatformController second = p.Bind(new SyncOutput());
                 second.StartPlatform();
                 second.RunPlatform();
                 Assert.Equal(PlatformState.Running, second.PlatformState);

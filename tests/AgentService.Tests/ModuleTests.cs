@@ -25,7 +25,7 @@ namespace AgentService.Tests
         public ModuleTests()
         {
             int token;
-            StringWriter output = new StringWriter();
+            StringWriter output = new SyncOutput();
             platform = new Platform.Platform(Platform.Platform.ConfDir + Platform.Platform.DefaultConfigurationFile, new XmlManagerFactory(),
                 new PlatformConsole(output, output, TextReader.Null), new FileSystem(installed.BaseDir), out token);
             context = new PlatformContext(platform);

@@ -731,6 +731,7 @@ namespace AgentService.Agent.Runtime
 						}
 					}
 				}
+				Thread.Sleep(100);
 			}
 			
 			this.bPollingStopped = true;
@@ -816,7 +817,6 @@ namespace AgentService.Agent.Runtime
 				Thread.CurrentThread.Priority = oldPriority;
 
 				// if conversation is found, remove it
-				if (bClose)
 				{
 					foreach (Conversation conv in conversations)
 					{

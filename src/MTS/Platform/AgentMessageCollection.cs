@@ -20,6 +20,10 @@ namespace AgentService.Platform.MTS
 		/// <summary>
 		/// Removes a message
 		/// </summary>
-		public void Remove(AgentMessage message) { List.Remove(message); }
+		public void Remove(AgentMessage message)
+		{
+			int i = List.IndexOf(message);
+			if (i > -1) RemoveAt(i);
+		}
 	}
 }

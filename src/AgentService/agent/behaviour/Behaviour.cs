@@ -27,7 +27,7 @@ namespace AgentService.Agent.Behaviour
 		/// <summary>
 		/// The conversations handed to the behaviour
 		/// </summary>
-		internal IConversationCollection conversations = new IConversationCollection();
+		protected internal IConversationCollection conversations = new IConversationCollection();
 
 		protected Behaviour(string name)
 		{

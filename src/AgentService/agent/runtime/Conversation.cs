@@ -87,6 +87,7 @@ namespace AgentService.Agent.Runtime
             peer = message.Envelope.From;
             this.state = ConversationState.RECEIVING;
             body = message.Body as ConversationBody;
+            convId = body.ConvId;
             attempts = 0;
         }
 
@@ -143,7 +144,7 @@ namespace AgentService.Agent.Runtime
         #region Methods
         public bool WaitForAck(TimeSpan timeout)
         {
-            int to = timeout.Milliseconds;
+            int to = (int)timeout.TotalMilliseconds;
             int acc = to / 10;
             bool bWait = true;
             while (bWait)
@@ -160,7 +161,7 @@ namespace AgentService.Agent.Runtime
                         return true;
                     default:
                         if (to > 0) bWait = (acc-- > 0);
-                        Thread.Sleep(0);
+                        Thread.Sleep(10);
                         break;
                 }
             }
@@ -174,7 +175,13 @@ namespace AgentService.Agent.Runtime
         public void Accept()
         {
             if (state == ConversationState.RECEIVING)
+            {
+                body.Verb = ConversationProtocol.Reply;
+                AgentMessage m = new AgentMessage(Conversation.Acl, body, peer);
+                m.ConversationId = "ServiceMessage";
+                msgClient.SendMessage(m);
                 state = ConversationState.ACTIVE;
+            }
             else
                 state = ConversationState.UNKNOWN;
         }
@@ -401,6 +408,7 @@ namespace AgentService.Agent.Runtime
                     state = ConversationState.REPLYING;
                     break;
                 }
+                Thread.Sleep(50);
             } while (message == null);
 
             return message;

@@ -12,7 +12,11 @@ namespace AgentService.Agent.Runtime
 
 		public void Add(IConversation conversation) { List.Add(conversation); }
 
-		public void Remove(IConversation conversation) { List.Remove(conversation); }
+		public void Remove(IConversation conversation)
+		{
+			int i = List.IndexOf(conversation);
+			if (i > -1) RemoveAt(i);
+		}
 
 		/// <summary>
 		/// Removes the conversation with the given id

@@ -1395,6 +1395,7 @@ namespace AgentService.Platform {
 				{
 					AgentDescription d= coll[i];
 					int index = this.AMS.agents.IndexOf(d.AID);
+					if(index<0) continue; //the agent terminated meanwhile
 					AgentService.Agent.IAgent ag = this.AMS.agents[index];
 					console.WriteMessage(string.Format("\t\t- stopping {0} ...",d.AID.Name));
 					
@@ -1648,8 +1649,8 @@ namespace AgentService.Platform {
 				b=false;
 			}
 
-			//release the agent from class where it has been instantiated
-			agentFactory.ReleaseAgent(sender);
+			//release the agent from class where it has been instantiated, unless the platform stopped meanwhile
+			if(agentFactory!=null) agentFactory.ReleaseAgent(sender);
 			
 			if(!b)
 			{
