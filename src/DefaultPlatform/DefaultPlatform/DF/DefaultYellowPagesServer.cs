@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Collections;
 using AgentService.Platform.AMS;
 using AgentService.Platform;
@@ -80,6 +81,7 @@ namespace AgentService.Platform.DF
                                 }
                             }
                         }
+                        if (count == maxResult) break;
                     }
                 }
 
@@ -110,7 +112,7 @@ namespace AgentService.Platform.DF
                     SearchConstraints depthSearchConstraints = new SearchConstraints(constraint.MaxDepth, constraint.MaxResults, SearchMethod.Depth);
                     DFAgentDescription[] ret=ContactFederatedPlatforms(sd, depthSearchConstraints);
 
-                    return RemoveDuplicates(ret);
+                    return RemoveDuplicates(doSearchAgent(sd, ServiceComparison.TypeOnly, constraint.MaxResults).Concat(ret).ToArray());
                 case SearchMethod.Depth:
                     /* for depth first search first of all local DFs should be searched*/
                     DFAgentDescription[] localAgentDescriptions = doSearchAgent(sd, ServiceComparison.TypeOnly, constraint.MaxResults);
@@ -145,7 +147,7 @@ namespace AgentService.Platform.DF
                     SearchConstraints depthSearchConstraints = new SearchConstraints(constraint.MaxDepth, constraint.MaxResults, SearchMethod.Depth);
                     DFAgentDescription[] ret = ContactFederatedPlatforms(sd, depthSearchConstraints,flags);
 
-                    return RemoveDuplicates(ret);
+                    return RemoveDuplicates(doSearchAgent(sd, flags, constraint.MaxResults).Concat(ret).ToArray());
                 case SearchMethod.Depth:
                     /* for depth first search first of all local DFs should be searched*/
                     DFAgentDescription[] localAgentDescriptions = doSearchAgent(sd, flags, constraint.MaxResults);
@@ -263,7 +265,7 @@ namespace AgentService.Platform.DF
 
         private Federation DeSerializeFederationData()
         {
-            string Filename = platform.Configuration.BaseDirPath + "\\" + federationConfigFile;
+            string Filename = Path.Combine(platform.Configuration.BaseDirPath, federationConfigFile);
 
             if (File.Exists(Filename))
             {
