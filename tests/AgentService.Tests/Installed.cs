@@ -16,7 +16,7 @@ namespace AgentService.Tests
   <Messaging AssemblyName='AgentService.dll' FullTypeName='AgentService.Platform.Modules.Default.MessagingModule' ConfigFile='messaging.conf' />
   <Logging AssemblyName='AgentService.dll' FullTypeName='AgentService.Platform.Modules.Default.LoggingModule' ConfigFile='logging.conf' />";
 
-        public static readonly string Home = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Home = Path.GetDirectoryName(new Uri(typeof(Installed).Assembly.CodeBase).LocalPath);
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "as-" + Guid.NewGuid().ToString("N"));
         public readonly string BaseDir;
         public readonly StringWriter Output = new SyncOutput();

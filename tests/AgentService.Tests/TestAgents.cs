@@ -144,4 +144,42 @@ namespace AgentService.Tests
 
         public override void Terminate() { }
     }
+
+    /// <summary>
+    /// Counts in its strongly persistent knowledge every few milliseconds, writing each count and each message it gets
+    /// </summary>
+    public class PersistentCountingBehaviour : Behaviour
+    {
+        private CounterKnowledge counter;
+        public PersistentCountingBehaviour(string name, CounterKnowledge counter) : base(name) { this.counter = counter; }
+
+        protected override void Run()
+        {
+            while (true)
+            {
+                Owner.LockKnowledge(this, counter);
+                int count = (int)counter["count", this] + 1;
+                counter["count", this] = count;
+                counter.Update(this);
+                Owner.ReleaseKnowledge(this);
+                Runtime.Console.AppendMessage("count " + count);
+                AgentService.Platform.MTS.AgentMessage message = Runtime.MessageSvc.ReceiveMessage();
+                if (message != null) Runtime.Console.AppendMessage("got " + message.Body["text"]);
+                System.Threading.Thread.Sleep(30);
+            }
+        }
+    }
+
+    [AgentKnowledges(typeof(CounterKnowledge))]
+    [AgentBehaviours(typeof(PersistentCountingBehaviour))]
+    public class PersistentCounterAgent : AgentTemplate
+    {
+        public override void Initiate(IFactoryContext factoryContext)
+        {
+            factoryContext.CreateKnowledge(typeof(CounterKnowledge), "counter", PersistenceMode.StrongPersistent);
+            factoryContext.CreateBehaviour(typeof(PersistentCountingBehaviour), "count", "counter");
+        }
+
+        public override void Terminate() { }
+    }
 }

@@ -558,6 +558,8 @@ namespace AgentService.Agent
 
             scheduler = new BehaviourScheduler();
             persistent = new AgentPersistent();
+            knowledgeTypes = persistent.KnowledgeTypeNames;
+            behaviourTypes = persistent.BehaviourTypeNames;
             bPersist = true;
             convHandler = new ConversationDelegate(HandleConversation);
         }
@@ -575,6 +577,8 @@ namespace AgentService.Agent
 
             this.scheduler = new BehaviourScheduler();
             this.persistent = new AgentPersistent();
+            knowledgeTypes = persistent.KnowledgeTypeNames;
+            behaviourTypes = persistent.BehaviourTypeNames;
             this.bPersist = bPersist;
             convHandler = new ConversationDelegate(HandleConversation);
         }

@@ -12,6 +12,7 @@ namespace AgentService.Platform.DF
 	///		A collection of AgentDescriptions implements all the functionalities of .NET ICollection interface, 
 	///		plus some specific functionalities.
 	/// </remarks>
+	[Serializable]
 	public class DFAgentDescriptionCollection : ICollection, IEnumerator
 	{
         

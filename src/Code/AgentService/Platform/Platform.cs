@@ -1289,7 +1289,8 @@ namespace AgentService.Platform {
 			}
 			this.DF.AID=new AgentService.Platform.AMS.AID(DFName,description.Name);
 			messaging.NotifyDF+=new MessageEventHandler(DF.DispatchMessage);
-			this.DF.Initiate(null);
+			if(bResume && persistence.ResumeAgent(this.DF.AID,ref p)) this.DF.ResumeFrom(p);
+			else this.DF.Initiate(null);
 			this.DF.Activate();
 			console.AppendMessage(".. [OK]");
 
@@ -1314,6 +1315,11 @@ namespace AgentService.Platform {
 			//retrives the persistence information
 			p = AMS.GetPersistent();
 			bool bStatus = persistence.PersistAgent(p);
+			//the DF's knowledge keeps its registrations
+			AgentService.Agent.Knowledge.KnowledgePersistent kp = DF.Knowledges[0].GetPersistent();
+			((AgentService.Agent.Knowledge.KnowledgeItem)kp.Items["AgentDescriptions"]).instance = DF.AgentDescriptions;
+			DF.Knowledges[0].ResumeFrom(kp);
+			bStatus = bStatus && persistence.PersistAgent(DF.GetPersistent());
 			if(!bStatus)
 			{
 				console.AppendMessage(".. [ERROR]");
@@ -1356,6 +1362,7 @@ namespace AgentService.Platform {
 						AgentService.Agent.IAgent ag;
 						ag = agentFactory.CreateAgent(d.AID,p.AgentTypeName,true);
 						ag.ResumeFrom(p);
+						MTS.Register(ag.AID);
 						//activate the agent and register it with the AMS
 						this.AMS.Resume(ag);
 						console.AppendMessage(".. [OK]");

@@ -16,6 +16,9 @@ namespace AgentService.Platform
 		{
 			Type typeToDeserialize = null;   
 			string assemVer = assemblyName.Split(',')[0];
+			//an assembly already loaded needs no loading
+			foreach(Assembly loaded in AppDomain.CurrentDomain.GetAssemblies())
+				if(loaded.GetName().Name == assemVer) return loaded.GetType(typeName);
 			
 			//Search all assemblies in the current executing directory
 			string[] files = Directory.GetFiles(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath),"*.dll");

@@ -73,7 +73,8 @@ namespace AgentService.Platform.DF
 		{
 			base.ResumeFrom (persistent);
 			KnowledgePersistent knowPersist = Knowledges[0].GetPersistent();
-			agentDescriptions =  knowPersist.Items[0] as DFAgentDescriptionCollection; 
+			foreach (DFAgentDescription description in (DFAgentDescriptionCollection)((KnowledgeItem)knowPersist.Items["AgentDescriptions"]).Instance)
+				agentDescriptions.Add(description);
 		}
 
 		#region IMessageHandler Members
