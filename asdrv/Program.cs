@@ -18,6 +18,8 @@ namespace AgentService
 	{
 		public static int Main(string[] args)
 		{
+			// the five services of the WCF server each keep pool threads waiting for requests
+			ThreadPool.SetMinThreads(64, 64);
 			string home = Path.GetDirectoryName(typeof(Program).Assembly.Location);
 			PlatformController controller = new PlatformController(new FileSystem(home));
 			ManagerFactory factory = new XmlManagerFactory();

@@ -141,4 +141,28 @@ namespace AgentService.Tests
         public override void Initiate(IFactoryContext factoryContext) { factoryContext.CreateBehaviour(typeof(TickingBehaviour), "wait"); }
         public override void Terminate() { }
     }
+
+    /// <summary>
+    /// Answers the first message it gets with an echo of its text, then ends
+    /// </summary>
+    public class EchoingBehaviour : Behaviour
+    {
+        public EchoingBehaviour(string name) : base(name) { }
+
+        protected override void Run()
+        {
+            Runtime.MessageSvc.WaitForMessage();
+            AgentMessage message = Runtime.MessageSvc.ReceiveMessage();
+            MessageBody body = new MessageBody();
+            body.Add("text", "echo: " + message.Body["text"]);
+            Runtime.MessageSvc.SendMessage(new AgentMessage("", body, message.Envelope.From));
+        }
+    }
+
+    [AgentBehaviours(typeof(EchoingBehaviour))]
+    public class EchoAgent : AgentTemplate
+    {
+        public override void Initiate(IFactoryContext factoryContext) { factoryContext.CreateBehaviour(typeof(EchoingBehaviour), "echo"); }
+        public override void Terminate() { }
+    }
 }

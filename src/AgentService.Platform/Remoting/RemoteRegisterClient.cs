@@ -113,6 +113,7 @@ namespace AgentService.Agent.Runtime
                 {
                     List<string> toRemove = new List<string>();
                     DateTime now = DateTime.Now;
+                    lock (this.rmevd.Timings)
                     foreach (string key in this.rmevd.Timings.Keys)
                     {
                         DateTime dt = (DateTime)this.rmevd.Timings[key];

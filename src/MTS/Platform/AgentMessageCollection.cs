@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Runtime.Serialization;
 
 namespace AgentService.Platform.MTS
 {
@@ -7,6 +8,7 @@ namespace AgentService.Platform.MTS
 	/// Represents a collection of messages
 	/// </summary>
 	[Serializable]
+	[KnownType(typeof(AgentMessage))]
 	public class AgentMessageCollection : CollectionBase
 	{
 		/// <summary>

@@ -9,6 +9,7 @@ namespace AgentService.Platform.MTS
 	/// </summary>
 	[Serializable]
 	[DataContract]
+	[KnownType(typeof(AID))]
 	public class MessageEnvelope
 	{
 		[DataMember] private AID from;

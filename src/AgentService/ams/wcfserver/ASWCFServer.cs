@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using AgentService.Agent.Runtime;
@@ -107,7 +109,43 @@ namespace AgentService.WCFServer
                 evdspsvc.AddServiceEndpoint(typeof(IRemoteEventsDispatcher),
                     evdspBinding, evdspUri);
             }
+            foreach (ServiceHost host in new ServiceHost[] { remsvc, wpsvc, ypsvc, msgsvc, evdspsvc })
+                foreach (ServiceEndpoint endpoint in host.Description.Endpoints)
+                    AddKnownTypes(endpoint.Contract);
+        }
 
+        /// <summary>
+        /// Gives the serializers of a contract's operations the known types its [ServiceKnownType] attributes
+        /// name, for the runtimes that do not read them (Mono); a client's ChannelFactory needs them too.
+        /// </summary>
+        public static void AddKnownTypes(ContractDescription contract)
+        {
+            foreach (OperationDescription operation in contract.Operations)
+            {
+                List<object> attributes = new List<object>(contract.ContractType.GetCustomAttributes(typeof(ServiceKnownTypeAttribute), true));
+                attributes.AddRange(operation.SyncMethod.GetCustomAttributes(typeof(ServiceKnownTypeAttribute), true));
+                List<Type> knownTypes = new List<Type>();
+                foreach (ServiceKnownTypeAttribute known in attributes) knownTypes.Add(known.Type);
+                operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operation.Behaviors.Add(new KnownTypesSerializerBehavior(operation, knownTypes));
+            }
+        }
+
+        private class KnownTypesSerializerBehavior : DataContractSerializerOperationBehavior
+        {
+            private List<Type> knownTypes;
+
+            public KnownTypesSerializerBehavior(OperationDescription operation, List<Type> knownTypes) : base(operation)
+            {
+                this.knownTypes = knownTypes;
+            }
+
+            public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> operationKnownTypes)
+            {
+                List<Type> all = new List<Type>(operationKnownTypes);
+                all.AddRange(knownTypes);
+                return new DataContractSerializer(type, name, ns, all);
+            }
         }
         /// <summary>
         /// This method starts AS WCF server.

@@ -151,7 +151,7 @@ namespace AgentService.Agent.Runtime
 		{
 			RemoteConversation conv = new RemoteConversation(this, from, to);
 			((IConversationCollection)this.conversations[from]).Add(conv);
-			while (conv.state != ConversationState.ACCEPTED && conv.state != ConversationState.REJECTED)
+			while (conv.state != ConversationState.Communicating && conv.state != ConversationState.REJECTED)
 			{
 				Thread.Sleep(500);
 			}
@@ -162,7 +162,7 @@ namespace AgentService.Agent.Runtime
 		{
 			RemoteOntologicalConversation conv = new RemoteOntologicalConversation(this, from, to, onto);
 			((IConversationCollection)conversations[from]).Add(conv);
-			while (conv.state != ConversationState.ACCEPTED && conv.state != ConversationState.REJECTED)
+			while (conv.state != ConversationState.Communicating && conv.state != ConversationState.REJECTED)
 			{
 				Thread.Sleep(500);
 			}
