@@ -1122,7 +1122,7 @@ namespace AgentService.Platform {
 			string agentAssemblyFileName = conf.Properties["system.factory.assembly"];
 			try
 			{
-				console.WriteLineMessage(" \t - factory assembly: " + Configuration.BaseDirPath+"\\"+agentAssemblyFileName + " ");
+				console.WriteLineMessage(" \t - factory assembly: " + Path.Combine(Configuration.BaseDirPath,agentAssemblyFileName) + " ");
 				console.WriteLineMessage("\t\t - factory type: " + agentClassName + " ");
                 Assembly[] loadedAsssemblies = AppDomain.CurrentDomain.GetAssemblies();
                 foreach (Assembly s in loadedAsssemblies)
@@ -1178,7 +1178,7 @@ namespace AgentService.Platform {
 			try
 			{
 				console.WriteLineMessage("\t\t- policy assembly: " + securityPolicyAssemblyName + " ");
-				Assembly policyAssembly = Assembly.LoadFrom(Configuration.BaseDirPath+"\\"+securityPolicyAssemblyName);
+				Assembly policyAssembly = Assembly.LoadFrom(Path.Combine(Configuration.BaseDirPath,securityPolicyAssemblyName));
 				console.WriteLineMessage("\t\t- policy type: " + securityPolicyClassName + " ");
 				policyAssembly.GetType(securityPolicyClassName,true);
 				domainPolicy=(IDomainPolicy)policyAssembly.CreateInstance(securityPolicyClassName, false, BindingFlags.CreateInstance, null, new object[]{}, null,null);

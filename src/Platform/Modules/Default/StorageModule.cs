@@ -66,6 +66,8 @@ namespace AgentService.Platform.Modules.Default
 			{
 				try
 				{
+					if (!File.Exists(path))
+						return Fail("assembly " + path + " does not exist");
 					if (stored.Contains(file) && !bReplaceIfExists)
 						return Fail("assembly " + file + " is already stored");
 					AssemblyName.GetAssemblyName(path);
