@@ -132,11 +132,6 @@ namespace AgentService.Agent.Behaviour
 			thread.IsBackground = true;
 		}
 
-		public void Start()
-		{
-			thread.Start();
-		}
-
 		/// <summary>
 		/// Ends the thread when its behaviour is removed
 		/// </summary>

@@ -8,9 +8,6 @@ namespace AgentService.Platform.Modules
 	/// </summary>
 	public interface IModuleInfo
 	{
-		string AssemblyName { get; }
-		string FullTypeName { get; }
-		string ConfigFile { get; }
 	}
 
 	/// <summary>
@@ -55,7 +52,6 @@ namespace AgentService.Platform.Modules
 	/// </summary>
 	public interface IModuleError
 	{
-		int Code { get; }
 		IPlatformModule OriginatingModule { get; }
 		string Description { get; }
 		Exception Exception { get; }

@@ -84,8 +84,6 @@ namespace AgentService.Platform.Modules
 	[Serializable]
 	public class TypeDescriptorCollection : CollectionBase
 	{
-		public TypeDescriptor this[int index] { get { return (TypeDescriptor)List[index]; } }
-
 		public void Add(TypeDescriptor descriptor) { List.Add(descriptor); }
 
 		public bool Contains(TypeDescriptor descriptor) { return List.Contains(descriptor); }
