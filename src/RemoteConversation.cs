@@ -352,7 +352,7 @@ namespace AgentService.Agent.Runtime
             AgentMessage message = null;
 			do
 			{
-                if (this.state == ConversationState.Closed || this.state == ConversationState.Failed)
+                if (this.state == ConversationState.Closed || this.state == ConversationState.Failed || this.state == ConversationState.Rejected)
                 {
                     if (!bRemoved)
                     {
@@ -366,11 +366,12 @@ namespace AgentService.Agent.Runtime
 				{
 					message = messages[0];
 					this.msgClient.RemoveMessage(this.owner,message);
-					if(message!=null)
-					{
-						handleSignal(message.Body);
-					}
 					this.state = ConversationState.Communicating;
+					if(message!=null && handleSignal(message.Body))
+					{
+						message = null;
+						continue;
+					}
 					break;
 				}
 			}while(message == null);

@@ -249,7 +249,9 @@ namespace AgentService.Agent.Runtime
                                 mtsGateway.RemoveMessage(this.aid, msg);
 
                                 // creates the conversation object
-                                IConversation conv = GetConversation(msg);
+                                IConversation conv;
+                                try { conv = GetConversation(msg); }
+                                catch (Exception) { new ImprovedConversation(this, msg).Reject(); break; }
                                 // adds the conversation to the collection of conversations
                                 conversations.Add(conv);
 
@@ -275,12 +277,13 @@ namespace AgentService.Agent.Runtime
                     }
                 } // end crit
 
-                // register to incoming conversations
-                module.RegisterToIncomingConversation(new IncomingConversation(this.ActivatePollingQueue), this.aid);
+                // register to incoming conversations; without a module, look again after a while
+                if (module != null)
+                    module.RegisterToIncomingConversation(new IncomingConversation(this.ActivatePollingQueue), this.aid);
 
 
                 // wait for the event
-                autoEventPollingQueue.WaitOne();
+                autoEventPollingQueue.WaitOne(module == null ? 100 : Timeout.Infinite);
             }
 
             // notify the snooping is over
@@ -412,8 +415,7 @@ namespace AgentService.Agent.Runtime
         }
 
         /// <summary>
-        /// Receives a message, and if no message is arrived the thread is blocked waiting
-        /// for a message
+        /// Receives a message, or null if no message is arrived
         /// </summary>
         /// <returns>An AgentMessage object</returns>
         public AgentMessage ReceiveMessage()
@@ -422,7 +424,7 @@ namespace AgentService.Agent.Runtime
             lock (this) // enter critical section
             {
 
-                // wait for a message
+                // take a message
                 msg = mtsGateway.GetMessage(this.aid, NoConvMessageFilter.Instance, true);
             }
 
@@ -459,21 +461,20 @@ namespace AgentService.Agent.Runtime
             ReceiveMessage(MessageFilter filter, bool blocking)
         {
             AgentMessageCollection msgs;
-            lock (this)
+            while(true)
             {
-                while(true)
+                lock (this)
                 {
                     msgs = mtsGateway.GetMessages(
                         aid, 
                         filter, 
                         0, 
                         true);
-                    if (msgs.Count != 0 || !blocking)
-                        break;
-
-                    Thread.Sleep(100);
                 }
+                if (msgs.Count != 0 || !blocking)
+                    break;
 
+                Thread.Sleep(100);
             }
 
             return msgs;
@@ -492,7 +493,8 @@ namespace AgentService.Agent.Runtime
             {
                 while (true)
                 {
-                    module.RegisterToIncomingMessage(new IncomingMessage(ActivateWaitForMessage),aid);
+                    if (module != null)
+                        module.RegisterToIncomingMessage(new IncomingMessage(ActivateWaitForMessage),aid);
                     lock (this)
                     {
                         msg = mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false);
@@ -500,7 +502,7 @@ namespace AgentService.Agent.Runtime
                             return msg;
                     }
 
-                    autoEventWaitForMessage.WaitOne();
+                    autoEventWaitForMessage.WaitOne(module == null ? 100 : Timeout.Infinite);
                 }
             }
             catch (ThreadAbortException)
@@ -696,7 +698,8 @@ namespace AgentService.Agent.Runtime
         /// <param name="args">An empty <see cref="EventArgs"/></param>
         private void ActivateWaitForMessage(object sender, EventArgs args)
         {
-            module.DeregisterToIncomingMessage(new IncomingMessage(ActivateWaitForMessage), aid);
+            if (module != null)
+                module.DeregisterToIncomingMessage(new IncomingMessage(ActivateWaitForMessage), aid);
             autoEventWaitForMessage.Set();
         }
 

@@ -141,6 +141,8 @@ namespace AgentService.Tests
                 string all = output.ToString();
                 Assert.True(all.IndexOf("[waiter] first done") > -1);
                 Assert.True(all.IndexOf("[waiter] second after first") > all.IndexOf("[waiter] first done"));
+                Assert.True(all.IndexOf("[waiter] third after sleepers") > all.IndexOf("[waiter] first done"));
+                Assert.True(all.IndexOf("[waiter] fourth after sleepers") > all.IndexOf("[waiter] first done"));
                 controller.ShutdownPlatform();
             }
         }

@@ -14,7 +14,7 @@ namespace AgentService.Tests
     {
         public SendingBehaviour(string name) : base(name) { }
 
-        static AgentMessage Text(string text, AID to)
+        internal static AgentMessage Text(string text, AID to)
         {
             MessageBody body = new MessageBody();
             body.Add("text", text);
@@ -65,8 +65,45 @@ namespace AgentService.Tests
     }
 
     /// <summary>
-    /// Opens a conversation with "acceptor", says ping, waits for the answer and closes;
-    /// then opens one with "rejecter", which refuses it
+    /// "block" waits for a message saying wake; "look" looks at the queue meanwhile, then sends that message to its own agent
+    /// </summary>
+    public class BlockingBehaviour : Behaviour
+    {
+        public BlockingBehaviour(string name) : base(name) { }
+
+        protected override void Run()
+        {
+            if (Name == "block")
+            {
+                AgentMessage wake = Runtime.MessageSvc.ReceiveMessage(new MessageFilter(m => "wake".Equals(m.Body["text"])), true)[0];
+                Runtime.Console.AppendMessage("woken by " + wake.Envelope.From.Name);
+                return;
+            }
+            Thread.Sleep(200);
+            Runtime.Console.AppendMessage("looked while blocked: " + Runtime.MessageSvc.HasMessages());
+            Runtime.MessageSvc.SendMessage(SendingBehaviour.Text("wake", Owner.AID));
+        }
+    }
+
+    [AgentBehaviours(typeof(BlockingBehaviour))]
+    public class BlockerAgent : AgentTemplate
+    {
+        public override void Initiate(IFactoryContext factoryContext)
+        {
+            factoryContext.CreateBehaviour(typeof(BlockingBehaviour), "block");
+            factoryContext.CreateBehaviour(typeof(BlockingBehaviour), "look");
+        }
+        public override void Terminate() { }
+    }
+
+    /// <summary>
+    /// An ontology without the Instance property that receivers look for
+    /// </summary>
+    public class PlainOntology : AgentService.Ontology.Ontology { }
+
+    /// <summary>
+    /// Proposes a conversation of an ontology "acceptor" cannot load; opens a conversation with "acceptor",
+    /// says ping, waits for the answer and closes; then opens one with "rejecter", which refuses it
     /// </summary>
     public class OpeningBehaviour : Behaviour
     {
@@ -75,6 +112,9 @@ namespace AgentService.Tests
         protected override void Run()
         {
             string hap = Owner.AID.HapName;
+            ConversationBody proposal = new ConversationBody(System.Guid.NewGuid().ToString(), Owner.AID);
+            proposal.Ontology = new AgentService.Ontology.OntologyTypeDescriptor(new PlainOntology());
+            Runtime.MessageSvc.SendMessage(new AgentMessage(Conversation.Acl, proposal, new AID("acceptor", hap)) { ConversationId = "ServiceMessage" });
             IConversation conversation = Runtime.MessageSvc.OpenConversation(new AID("acceptor", hap));
             bool accepted = conversation.WaitForAck(System.TimeSpan.FromSeconds(10));
             MessageBody ping = new MessageBody();
@@ -83,8 +123,11 @@ namespace AgentService.Tests
             AgentMessage answer = conversation.WaitForMessage();
             conversation.Close();
             Runtime.Console.AppendMessage("accepted " + accepted + ", answer " + answer.Body["text"]);
+            MessageFilter denials = new MessageFilter(m => m.Body is ConversationBody && ((ConversationBody)m.Body).Verb == ConversationProtocol.Deny);
+            Runtime.Console.AppendMessage("unknown ontology denied " + Runtime.MessageSvc.ReceiveMessage(denials, false).Count);
 
             IConversation refused = Runtime.MessageSvc.OpenConversation(new AID("rejecter", hap));
+            Runtime.Console.AppendMessage("waiting on the refused one ended " + (refused.WaitForMessage() == null));
             Runtime.Console.AppendMessage("acknowledged " + refused.WaitForAck(System.TimeSpan.FromSeconds(10)) + ", rejected " + (refused.State == ConversationState.Rejected));
         }
     }

@@ -37,10 +37,13 @@ namespace AgentService.Tests
                 PlatformController controller = Run(p, output, improvedClient);
                 controller.Services.CreateAgent(typeof(ReceiverAgent).FullName, "receiver", null, false);
                 controller.Services.CreateAgent(typeof(SenderAgent).FullName, "sender", null, false);
+                controller.Services.CreateAgent(typeof(BlockerAgent).FullName, "blocker", null, false);
                 controller.Services.ActivateAllAgents();
+                WaitFor(output, "[blocker] woken by blocker");
                 controller.Services.WaitForAllAgents();
                 Assert.Contains("[sender] to nobody: False", output.ToString());
                 Assert.Contains("[receiver] waited first, peeked first, removed True, received second from sender, left False", output.ToString());
+                Assert.Contains("[blocker] looked while blocked: False", output.ToString());
                 controller.ShutdownPlatform();
             }
         }
@@ -60,6 +63,8 @@ namespace AgentService.Tests
                 controller.Services.ActivateAllAgents();
                 WaitFor(output, "[acceptor] served ping to opener, then closed");
                 WaitFor(output, "[opener] accepted True, answer pong");
+                WaitFor(output, "[opener] unknown ontology denied 1");
+                WaitFor(output, "[opener] waiting on the refused one ended True");
                 WaitFor(output, "[opener] acknowledged False, rejected True");
                 controller.ShutdownPlatform();
             }

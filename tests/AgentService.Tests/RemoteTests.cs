@@ -104,6 +104,20 @@ namespace AgentService.Tests
         }
 
         [Fact]
+        public void AMessageForARemoteAgentIsStillTakenAfterItsPlatformLeft()
+        {
+            using (Installed p = new Installed())
+            {
+                string url;
+                PlatformController controller = Serve(p, new SyncOutput(), out url);
+                IRemoteRegisterClient register = Registered(url);
+                Assert.True(register.DeregisterPlatform("remote-platform"));
+                Assert.True(Client<IRemoteMsgClient>(url, "ASmsgc").SendMessage(Text("late", Visitor)));
+                controller.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
         public void ARemoteClientSearchesTheWhiteAndYellowPagesAndRegistersAService()
         {
             using (Installed p = new Installed())
@@ -145,6 +159,7 @@ namespace AgentService.Tests
                 ping.ConversationId = conversation.ConvId;
                 Assert.True(messages.SendMessage(ping));
                 WaitForEvent(Client<IRemoteEventsDispatcher>(url, "ASevdsp"), conversation.ConvId);
+                Assert.Equal("pong", messages.GetMessage(Visitor, conversation.ConvId, false).Body["text"]);
                 Assert.Equal("pong", messages.GetMessage(Visitor, conversation.ConvId, true).Body["text"]);
 
                 messages.CloseConversation(Visitor, conversation.ConvId);

@@ -133,13 +133,29 @@ namespace AgentService.Tests
         }
     }
 
-    [AgentBehaviours(typeof(SleepingBehaviour), typeof(WaitingForFirstBehaviour))]
+    /// <summary>
+    /// Waits for the termination of every sleeping behaviour, then writes so
+    /// </summary>
+    public class WaitingForSleepersBehaviour : Behaviour
+    {
+        public WaitingForSleepersBehaviour(string name) : base(name) { }
+
+        protected override void Run()
+        {
+            Runtime.Context.WaitForTermination(typeof(SleepingBehaviour));
+            Runtime.Console.AppendMessage(Name + " after sleepers");
+        }
+    }
+
+    [AgentBehaviours(typeof(SleepingBehaviour), typeof(WaitingForFirstBehaviour), typeof(WaitingForSleepersBehaviour))]
     public class WaiterAgent : AgentTemplate
     {
         public override void Initiate(IFactoryContext factoryContext)
         {
             factoryContext.CreateBehaviour(typeof(SleepingBehaviour), "first");
             factoryContext.CreateBehaviour(typeof(WaitingForFirstBehaviour), "second");
+            factoryContext.CreateBehaviour(typeof(WaitingForSleepersBehaviour), "third");
+            factoryContext.CreateBehaviour(typeof(WaitingForSleepersBehaviour), "fourth");
         }
 
         public override void Terminate() { }

@@ -265,22 +265,22 @@ namespace AgentService.Agent.Runtime
 		{
 			AgentMessageCollection messages;
 
-			lock (this)
+			while (true)
 			{
-				while (true)
+				lock (this)
 				{
 					messages = mtsGateway.GetMessages(aid, filter, 0, true);
-
-					if ((messages.Count != 0) || !blocking)
-					{
-						break;
-					}
-
-					Thread.Sleep(100);
 				}
 
-				return messages;
+				if ((messages.Count != 0) || !blocking)
+				{
+					break;
+				}
+
+				Thread.Sleep(100);
 			}
+
+			return messages;
 		}
 
 
@@ -303,9 +303,9 @@ namespace AgentService.Agent.Runtime
 						{
 							return message;
 						}
-
-						Thread.Sleep(1000);
 					}
+
+					Thread.Sleep(1000);
 				}
 			}
 			catch (ThreadAbortException)
@@ -481,13 +481,15 @@ namespace AgentService.Agent.Runtime
 		internal void RemoveConversationId(string conversationId)
 		{
 			object o;
+			int id;
+			int.TryParse(conversationId, out id);
 
 			lock (o = synchFlag)
 			{
 				// release se in lista
-				if (activeConversations.Contains(conversationId))
+				if (activeConversations.Contains(id))
 				{
-					activeConversations.Remove(conversationId);
+					activeConversations.Remove(id);
 				}
 			}
 		}
@@ -499,13 +501,15 @@ namespace AgentService.Agent.Runtime
 		public void RemoveTempConversationId(string conversationId)
 		{
 			object o;
+			int id;
+			int.TryParse(conversationId, out id);
 
 			lock (o = synchFlag)
 			{
 				// release se in lista
-				if (tempConversations.Contains(conversationId))
+				if (tempConversations.Contains(id))
 				{
-					tempConversations.Remove(conversationId);
+					tempConversations.Remove(id);
 				}
 			}
 		}
@@ -703,7 +707,9 @@ namespace AgentService.Agent.Runtime
 							{
 								// Tolgo il messaggio e lo passo al delegato
 								this.mtsGateway.RemoveMessage(this.aid, msg);
-								Conversation conv = this.GetConversation(msg);
+								Conversation conv;
+								try { conv = this.GetConversation(msg); }
+								catch (Exception) { new Conversation(this, msg).Reject(); break; }
 					
 								// aggiungo all'elenco delle conversazioni
 								conversations.Add(conv);
@@ -801,7 +807,7 @@ namespace AgentService.Agent.Runtime
 				for (int i = 0; i < activeConversations.Count; i++)
 				{
 					int k = (int)activeConversations[i];
-					if (k.Equals(convId))
+					if (k.ToString().Equals(convId))
 					{
 						// remove from the list
 						activeConversations.Remove(k);

@@ -216,6 +216,7 @@ namespace AgentService.Agent.Runtime
             {
                 lock (Events)
                 {
+                    if (!Events.Contains(agentPlatformID)) return false;
                     ((List<RemoteEvent>)Events[agentPlatformID]).Add(ev);
                     return true;
                 }

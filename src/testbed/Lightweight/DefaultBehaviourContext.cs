@@ -185,6 +185,8 @@ namespace AgentService.Agent.Runtime{
                waitForTypes.Add(behaviourType,waitValue);
                 
             }
+            else
+                instances = waitValue.instances;
 
             WaitingBehaviour handleAux = null;
             int behaviourHashCode = this.behaviour.GetHashCode();

@@ -386,7 +386,7 @@ namespace AgentService.Agent.Runtime
             AgentMessage message = null;
             do
             {
-                if (state == ConversationState.FAILED || state == ConversationState.UNKNOWN)
+                if (state == ConversationState.FAILED || state == ConversationState.UNKNOWN || state == ConversationState.DENIED)
                 {
                     if (!bRemoved)
                     {

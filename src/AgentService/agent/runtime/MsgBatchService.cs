@@ -101,18 +101,18 @@ namespace AgentService.Agent.Runtime
         /// <returns></returns>
         public AgentService.Platform.MTS.AgentMessageCollection ReceiveMessage(MessageFilter filter, bool blocking)
         {
-            lock (this)
-            {
-                AgentMessageCollection returnValue;
+            AgentMessageCollection returnValue;
 
-                while (true)
+            while (true)
+            {
+                lock (this)
                 {
                     returnValue = mts.GetMessages(aid, filter, 0, true);
-                    if (returnValue.Count != 0 || !blocking) break;
-                    Thread.Sleep(100);
                 }
-                return returnValue;
+                if (returnValue.Count != 0 || !blocking) break;
+                Thread.Sleep(100);
             }
+            return returnValue;
         }
 
         /// <summary>
@@ -130,8 +130,8 @@ namespace AgentService.Agent.Runtime
                     {
                         value = mts.GetMessage(aid, NoConvMessageFilter.Instance, false);
                         if (value != null) return value;
-                        Thread.Sleep(1000);
                     }
+                    Thread.Sleep(1000);
                 }
             }
             catch (ThreadAbortException)

@@ -211,24 +211,24 @@ namespace AgentService.Agent.Runtime
 			if (!convId.Equals("ServiceMessage") && !convId.Equals("SimpleMessage"))
 			{
 				ConvMessageFilter filter = new ConvMessageFilter(convId);
-				message = this.mtsGateway.GetMessage(aid, filter, true);
+				message = this.mtsGateway.GetMessage(aid, filter, bRemove);
 			}
 			return message;
 		}
 		
 		public AgentMessageCollection ReceiveMessage (AID aid, MessageFilter filter, bool blocking)
 		{
-			lock (this)
+			AgentMessageCollection messages;
+			while (true)
 			{
-				AgentMessageCollection messages;
-				while (true)
+				lock (this)
 				{
 					messages = this.mtsGateway.GetMessages(aid, filter, 0, true);
-					if(messages.Count != 0 || !blocking)break;
-					Thread.Sleep(100);
 				}
-				return messages;
+				if(messages.Count != 0 || !blocking)break;
+				Thread.Sleep(100);
 			}
+			return messages;
 		}
 
 		public AgentMessage WaitForMessage(AID aid)
@@ -238,13 +238,13 @@ namespace AgentService.Agent.Runtime
 			{
 				while (true)
 				{
+					this.module.RegisterToIncomingMessage(new IncomingMessage(this.ActivateWaitForMessage), aid);
 					lock (this)
 					{
 						msg = this.mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false);
 						if (msg != null) return msg;
-						this.module.RegisterToIncomingMessage(new IncomingMessage(this.ActivateWaitForMessage), aid);
-						((AutoResetEvent)this.autoEventWaitForMessage[aid]).WaitOne();
 					}
+					((AutoResetEvent)this.autoEventWaitForMessage[aid]).WaitOne();
 				}
 			}
 			catch(ThreadAbortException)
@@ -354,10 +354,12 @@ namespace AgentService.Agent.Runtime
 						{
 							case ConversationProtocol.Propose:
 								this.mtsGateway.RemoveMessage(aid, message);
-								IConversation insConv = this.GetConversation(message);
+								IConversation insConv;
+								try { insConv = this.GetConversation(message); }
+								catch (Exception) { new RemoteConversation(this, message).Reject(); break; }
 								((IConversationCollection)this.conversations[aid]).Add(insConv);
 								ConversationArgs args = new ConversationArgs(insConv);
-								this.OnIncomingConversation(this, args);
+								if (this.OnIncomingConversation != null) this.OnIncomingConversation(this, args);
 								break;
 
 							case ConversationProtocol.Close:

@@ -101,7 +101,7 @@ namespace AgentService.Agent.Knowledge
         public IEnumerator GetEnumerator()
         {
             Reset();
-            return this;
+            return ((IEnumerable)new ArraySegment<KnowledgePersistent>(items, 0, size)).GetEnumerator();
         }
         #endregion
 
