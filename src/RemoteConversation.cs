@@ -203,6 +203,8 @@ namespace AgentService.Agent.Runtime
 				conBody.Verb = ConversationProtocol.Signal ;
 				conBody.Add(StatusCodeLabel,code);
 				AgentMessage message = new AgentMessage(Conversation.Acl, conBody, new AID[]{this.peer});
+				message.Envelope.From = owner ;
+				message.ConversationId = convId ;
 				this.msgClient.SendMessage(message);
 			}
 		}
@@ -242,6 +244,7 @@ namespace AgentService.Agent.Runtime
 					envelope = new MessageEnvelope();
 					envelope.To.RemoveAll();
 					envelope.To.Add(this.peer);
+					envelope.From = this.owner;
 				}
 
 
