@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AgentService.Platform;
 using AgentService.Platform.AMS;
@@ -25,6 +26,11 @@ namespace AgentService.Tests
         {
             for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(25);
             Assert.True(condition());
+        }
+
+        static Platform.Platform PlatformOf(PlatformController controller)
+        {
+            return (Platform.Platform)typeof(PlatformController).GetField("platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
         }
 
         [Fact]
@@ -141,6 +147,31 @@ namespace AgentService.Tests
                 string all = output.ToString();
                 Assert.True(all.IndexOf("[waiter] first done") > -1);
                 Assert.True(all.IndexOf("[waiter] second after first") > all.IndexOf("[waiter] first done"));
+                controller.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
+        public void SuspendingAnAgentWhileOthersDeregisterDoesNotDeadlock()
+        {
+            using (Installed p = new Installed())
+            {
+                PlatformController controller = p.Run(new SyncOutput());
+                AMS ams = PlatformOf(controller).ams;
+                AID advertiser = controller.Services.CreateAgent(typeof(AdvertiserAgent).FullName, "advertiser", null, false);
+                controller.Services.ActivateAgent(advertiser);
+                WaitUntil(() => controller.Services.SearchAgent(new Platform.DF.ServiceDescription { Type = "news" }).Length == 1);
+                bool done = false;
+                Thread suspending = new Thread(() => { while (!done) { ams.Suspend(advertiser); ams.WakeUp(advertiser); } }) { IsBackground = true };
+                Thread deregistering = new Thread(() =>
+                {
+                    for (int i = 0; i < 300; i++)
+                        ams.Deregister(controller.Services.CreateAgent(typeof(CounterAgent).FullName, "counter" + i, null, false), false);
+                    done = true;
+                }) { IsBackground = true };
+                suspending.Start();
+                deregistering.Start();
+                Assert.True(deregistering.Join(20000) && suspending.Join(2000));
                 controller.ShutdownPlatform();
             }
         }

@@ -239,6 +239,7 @@ namespace AgentService.Platform.AMS
         {
             bool result = false;
 
+            lock (agents)
             lock (registeredAgents)
             {
                 int indexReg = registeredAgents.IndexOf(aid);
