@@ -152,6 +152,25 @@ namespace AgentService.Tests
         }
 
         [Fact]
+        public void AnAgentDeregisteredToBeDestroyedStops()
+        {
+            using (Installed p = new Installed())
+            {
+                StringWriter output = new SyncOutput();
+                PlatformController controller = p.Run(output);
+                AID ticker = controller.Services.CreateAgent(typeof(TickerAgent).FullName, "ticker", null, false);
+                controller.Services.ActivateAgent(ticker);
+                WaitUntil(() => Count(output, "[ticker] tick") > 2);
+                Assert.True(PlatformOf(controller).ams.Deregister(ticker, true));
+                int destroyed = Count(output, "[ticker] tick");
+                Thread.Sleep(200);
+                Assert.True(Count(output, "[ticker] tick") <= destroyed + 1);
+                Assert.DoesNotContain("not destroyed", output.ToString());
+                controller.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
         public void SuspendingAnAgentWhileOthersDeregisterDoesNotDeadlock()
         {
             using (Installed p = new Installed())

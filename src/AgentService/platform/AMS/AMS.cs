@@ -279,7 +279,8 @@ namespace AgentService.Platform.AMS
                             agent.State = AgentState.Killed;
                             if (bDestroy)
                             {
-                                Destroy(aid);
+                                agent.SuspendAllBehaviours();
+                                agent.RemoveAllBehaviours();
                             }
                         }
                         catch (IndexOutOfRangeException)
