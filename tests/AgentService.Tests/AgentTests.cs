@@ -6,6 +6,7 @@ using System.Threading;
 using AgentService.Platform;
 using AgentService.Platform.AMS;
 using AgentService.Platform.Modules;
+using AgentService.Platform.MTS;
 using Xunit;
 
 namespace AgentService.Tests
@@ -191,6 +192,60 @@ namespace AgentService.Tests
                 suspending.Start();
                 deregistering.Start();
                 Assert.True(deregistering.Join(20000) && suspending.Join(2000));
+                controller.ShutdownPlatform();
+            }
+        }
+
+        /// <summary>
+        /// The ticket of the next transfer request the platform sends to the AMS of the platform "far"
+        /// </summary>
+        static int RequestedTicket(IMessagingModule messaging, AID far)
+        {
+            for (int i = 0; i < 200; i++, Thread.Sleep(25))
+                for (AgentMessage m = messaging.ReceiveMessage(far); m != null; m = messaging.ReceiveMessage(far))
+                    if ((TransferMessage)m.Body["transferMessage"] == TransferMessage.Request) return (int)m.Body["ticket"];
+            throw new TimeoutException("no transfer request");
+        }
+
+        [Fact]
+        public void AnAgentWhoseMoveFailsRunsAgainOnItsPlatform()
+        {
+            using (Installed p = new Installed(Installed.Modules + "<AdditionalModules><Module AssemblyName='AgentService.Tests.dll' " +
+                "FullTypeName='AgentService.Tests.SlowMobilityModule' ConfigFile='mobility.conf' /></AdditionalModules>"))
+            {
+                File.WriteAllText(p.ConfPath, File.ReadAllText(p.ConfPath).Replace("Mobile=\"false\"", "Mobile=\"true\""));
+                StringWriter output = new SyncOutput();
+                PlatformController controller = p.Run(output);
+                Platform.Platform platform = PlatformOf(controller);
+                AID ticker = controller.Services.CreateAgent(typeof(TickerAgent).FullName, "ticker", null, true);
+                controller.Services.ActivateAgent(ticker);
+                AID far = new AID(AID.AMS, "far");
+                platform.Messaging.CreateAgentQueue(far);
+
+                // far does not answer: the agent is created again here, active
+                platform.ams.Move(ticker, "far", TimeSpan.FromMilliseconds(200), false);
+                RequestedTicket(platform.Messaging, far);
+                WaitUntil(() => Count(output, "Created agent [Name: ticker]") == 2);
+                int ticks = Count(output, "[ticker] tick");
+                WaitUntil(() => Count(output, "[ticker] tick") > ticks);
+                Assert.True(controller.Services.SuspendAgent(ticker));
+                Assert.True(controller.Services.WakeUpAgent(ticker));
+
+                // far answers with a stale ticket, then accepts but the mobility module outlasts the timeout
+                for (int stale = 1; stale >= 0; stale--)
+                {
+                    platform.ams.Move(ticker, "far", TimeSpan.FromMilliseconds(500), false);
+                    MessageBody body = new MessageBody();
+                    body.Add("transferMessage", TransferMessage.ResponseToARequest);
+                    body.Add("value", true);
+                    body.Add("timeout", TimeSpan.FromMilliseconds(500));
+                    body.Add("ticket", RequestedTicket(platform.Messaging, far) + stale);
+                    AgentMessage answer = new AgentMessage("", body, new AID[] { new AID(AID.AMS, "test") });
+                    answer.Envelope.From = far;
+                    platform.Messaging.SendMessage(answer);
+                    WaitUntil(() => Count(output, "Created agent [Name: ticker]") == 4 - stale);
+                    Assert.Equal(1 - stale, SlowMobilityModule.Moves);
+                }
                 controller.ShutdownPlatform();
             }
         }

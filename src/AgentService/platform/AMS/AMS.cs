@@ -421,7 +421,7 @@ namespace AgentService.Platform.AMS
                 }
                 Console.WriteLine("Prosecuzione..");
 
-                if (msg.Envelope.From.HapName != moveRequest.DestinationPlatform && (int)msg.Body["ticket"] != ticket)
+                if (msg.Envelope.From.HapName != moveRequest.DestinationPlatform || (int)msg.Body["ticket"] != ticket)
                 {
                     //AGENT IS NOT TRANSFERRED AND SEND ABORT TO DESTINATION AMS
                     AbortMoveOperation(ticket, destinationAMS, moveRequest.AidOfAgentToMove);
@@ -479,7 +479,7 @@ namespace AgentService.Platform.AMS
                                     timeout = timeout.Subtract(new TimeSpan(elapsedCounter));
                                     bool bWarn = false;
                                     bool bFailed = false;
-                                    moveAgentInterruptEvent.WaitOne(timeout, false);
+                                    moveAgentInterruptEvent.WaitOne(timeout < TimeSpan.Zero ? TimeSpan.Zero : timeout, false);
                                     if (sourceOfInterrupt == SourceOfInterrupt.TransferSuccesfull)
                                     {
                                         bWarn = true;
@@ -800,7 +800,7 @@ namespace AgentService.Platform.AMS
                     }
                     lock (activeAgents)
                     {
-                        activeAgents.Add(aid);
+                        activeAgents.Add(moveRequest.AidOfAgentToMove);
                     }
 
                     lock (agents)

@@ -1,0 +1,28 @@
+using System.Threading;
+using AgentService.Agent;
+using AgentService.Platform.Modules;
+using AgentService.Platform.Modules.Default;
+
+namespace AgentService.Tests
+{
+    /// <summary>
+    /// A mobility module that takes its time to hand an agent over and counts the agents it is given
+    /// </summary>
+    public class SlowMobilityModule : DefaultModule, IMobilityModule
+    {
+        public static int Moves;
+
+        public SlowMobilityModule() : base("SlowMobility", "moves agents slowly", ModuleCategory.AGENT_DEPENDENT) { }
+
+        protected override bool OnAttach() { return true; }
+
+        public event MobilityEventHandler agentTransferred { add { } remove { } }
+
+        public bool MoveAgent(AgentProfile profile, AgentPersistent agentPersisted, string destinationPlatform)
+        {
+            Moves++;
+            Thread.Sleep(800);
+            return true;
+        }
+    }
+}
