@@ -363,6 +363,7 @@ namespace AgentService.Platform.AMS
             lock (pendingMoveRequests)
             {
                 requestsToProcess = pendingMoveRequests.Count;
+                isMoveAgentThreadActive = requestsToProcess > 0;
             }
 
             while (requestsToProcess > 0)
@@ -416,6 +417,7 @@ namespace AgentService.Platform.AMS
                     lock (pendingMoveRequests)
                     {
                         requestsToProcess = pendingMoveRequests.Count;
+                        isMoveAgentThreadActive = requestsToProcess > 0;
                     }
                     continue;
                 }
@@ -429,6 +431,7 @@ namespace AgentService.Platform.AMS
                     lock (pendingMoveRequests)
                     {
                         requestsToProcess = pendingMoveRequests.Count;
+                        isMoveAgentThreadActive = requestsToProcess > 0;
                     }
                     continue;
                 }
@@ -551,10 +554,9 @@ namespace AgentService.Platform.AMS
                 lock (pendingMoveRequests)
                 {
                     requestsToProcess = pendingMoveRequests.Count;
+                    isMoveAgentThreadActive = requestsToProcess > 0;
                 }
             }
-
-            isMoveAgentThreadActive = false;
         }
 
         private void CheckMessages()
@@ -628,12 +630,13 @@ namespace AgentService.Platform.AMS
                                 lock (pendingMoveRequests)
                                 {
                                     pendingMoveRequests.Enqueue(moveRequest);
-                                }
-                                if (!isMoveAgentThreadActive)
-                                {
-                                    moveAgentThread = new Thread(new ThreadStart(this.MoveAgent));
-                                    moveAgentThread.Name = "moveAgent";
-                                    moveAgentThread.Start();
+                                    if (!isMoveAgentThreadActive)
+                                    {
+                                        isMoveAgentThreadActive = true;
+                                        moveAgentThread = new Thread(new ThreadStart(this.MoveAgent));
+                                        moveAgentThread.Name = "moveAgent";
+                                        moveAgentThread.Start();
+                                    }
                                 }
                                 break;
 
