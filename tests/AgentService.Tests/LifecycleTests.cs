@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using AgentService.Platform;
 using AgentService.Platform.Configuration;
 using Xunit;
@@ -93,6 +95,29 @@ namespace AgentService.Tests
                 second.RunPlatform();
                 Assert.Equal(PlatformState.Running, second.PlatformState);
                 second.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
+        public void RunStopAndRunAgainReopensTheWcfServer()
+        {
+            using (Installed p = new Installed())
+            {
+                TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                string port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+                listener.Stop();
+                File.WriteAllText(p.ConfPath, File.ReadAllText(p.ConfPath)
+                    .Replace("\"System.WcfServer.Enable\" Value=\"false\"", "\"System.WcfServer.Enable\" Value=\"true\"").Replace("\"8383\"", "\"" + port + "\""));
+                PlatformController controller = p.Bind(new SyncOutput());
+                controller.StartPlatform();
+                controller.RunPlatform();
+                controller.StopPlatform();
+                controller.RunPlatform();
+                Assert.Equal(PlatformState.Running, controller.PlatformState);
+                using (WebClient web = new WebClient())
+                    Assert.Contains("wsdl", web.DownloadString("http://127.0.0.1:" + port + "/ASwpc/?wsdl"));
+                controller.ShutdownPlatform();
             }
         }
 

@@ -491,6 +491,12 @@ namespace AgentService.Platform
                 console.WriteLineMessage("Platform is stopping..");
                 platform.SetState(PlatformState.Stopping,platformToken);
 
+                if(wcfserver != null)
+                {
+                    console.WriteLineMessage("\t[Stopping] - 3 - Stopping WCFServer...");
+                    wcfserver.stopServer();
+                    wcfserver = null;
+                }
                 console.WriteLineMessage("\t[Stopping] - 2 - Stopping and Persisting User Agents...");
                 platform.StopAndPersistUserAgents();
                 console.WriteLineMessage("\t[Stopping] - 1 - Stopping and Persisting Core Agents...");
