@@ -1,6 +1,8 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using AgentService.Platform;
 using AgentService.Platform.Configuration;
 using Xunit;
@@ -95,6 +97,19 @@ namespace AgentService.Tests
                 second.RunPlatform();
                 Assert.Equal(PlatformState.Running, second.PlatformState);
                 second.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
+        public void UnbindEndsTheCommandRouterWaitingForCommands()
+        {
+            using (Installed p = new Installed())
+            {
+                PlatformController controller = p.Bind(new SyncOutput());
+                Thread router = (Thread)typeof(PlatformController).GetField("cmdThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+                for (int i = 0; i < 200 && router.ThreadState != ThreadState.Suspended; i++) Thread.Sleep(10);
+                controller.UnBind();
+                Assert.True(router.Join(2000));
             }
         }
 

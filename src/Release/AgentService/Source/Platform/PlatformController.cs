@@ -397,6 +397,16 @@ namespace AgentService.Platform
             {
                 bRunShell = false;
                 bBound = false;
+                //wake the command router up, so that it sees the unbinding and ends
+                while(cmdThread.IsAlive)
+                {
+                    lock(cmdThread)
+                    {
+                        if(cmdThread.ThreadState == ThreadState.Suspended)
+                            cmdThread.Resume();
+                    }
+                    Thread.Sleep(10);
+                }
             }
         }
         /// <summary>
