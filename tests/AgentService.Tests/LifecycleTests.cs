@@ -136,6 +136,20 @@ namespace AgentService.Tests
             }
         }
 
+        [Fact]
+        public void RunCreatesTheFactoryTheConfigurationNames()
+        {
+            using (Installed p = new Installed())
+            {
+                File.WriteAllText(p.ConfPath, File.ReadAllText(p.ConfPath).Replace("<Properties>", "<Properties>" +
+                    "<Property Key=\"system.factory.typename\" Value=\"AgentService.Tests.ConfiguredFactory\" /><Property Key=\"system.factory.assembly\" Value=\"AgentService.Tests.dll\" />"));
+                PlatformController controller = p.Run(new SyncOutput());
+                Assert.Equal(PlatformState.Running, controller.PlatformState);
+                Assert.Equal(1, ConfiguredFactory.Created);
+                controller.ShutdownPlatform();
+            }
+        }
+
         static int Occurrences(string text, string part)
         {
             return (text.Length - text.Replace(part, "").Length) / part.Length;

@@ -25,4 +25,14 @@ namespace AgentService.Tests
             return true;
         }
     }
+
+    /// <summary>
+    /// An agent factory a platform's configuration names
+    /// </summary>
+    public class ConfiguredFactory : LightAgentFactory
+    {
+        public static int Created;
+
+        public ConfiguredFactory(Platform.Platform platform) : base(platform) { Created++; }
+    }
 }

@@ -1124,7 +1124,7 @@ namespace AgentService.Platform {
 			{
 				console.WriteLineMessage(" \t - factory assembly: " + Path.Combine(Configuration.BaseDirPath,agentAssemblyFileName) + " ");
 				console.WriteLineMessage("\t\t - factory type: " + agentClassName + " ");
-                Assembly[] loadedAsssemblies = AppDomain.CurrentDomain.GetAssemblies();
+                Assembly[] loadedAsssemblies = { LookupAssembly(agentAssemblyFileName,Configuration.BaseDirPath) };
                 foreach (Assembly s in loadedAsssemblies)
                 {
                     Type[] types = s.GetTypes();
