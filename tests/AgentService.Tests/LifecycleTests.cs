@@ -150,6 +150,34 @@ namespace AgentService.Tests
             }
         }
 
+        [Fact]
+        public void UninstallGivesAModuleItsInstallationInfoAndRefusesAModuleTypeThatIsGone()
+        {
+            using (Installed p = new Installed(Installed.Modules + "<AdditionalModules><Module AssemblyName='AgentService.Tests.dll' " +
+                "FullTypeName='AgentService.Tests.RecordingModule' ConfigFile='recording.conf' /></AdditionalModules>"))
+            {
+                PlatformController controller = p.Bind(new SyncOutput());
+                controller.StartPlatform();
+                controller.ShutdownPlatform();
+                string conf = File.ReadAllText(p.ConfPath);
+
+                File.WriteAllText(p.ConfPath, conf.Replace("Tests.RecordingModule", "Tests.NoSuchModule"));
+                Assert.False(Bound(p).UninstallModule("AgentService.Tests.NoSuchModule", false));
+                File.WriteAllText(p.ConfPath, conf);
+                Assert.True(Bound(p).UninstallModule(typeof(RecordingModule).FullName, false));
+                Assert.NotNull(RecordingModule.Uninstalled);
+                Assert.DoesNotContain("RecordingModule", File.ReadAllText(p.ConfPath));
+            }
+        }
+
+        static Platform.Platform Bound(Installed p)
+        {
+            int token;
+            StringWriter output = new SyncOutput();
+            return new Platform.Platform(Platform.Platform.ConfDir + Platform.Platform.DefaultConfigurationFile, new XmlManagerFactory(),
+                new PlatformConsole(output, output, TextReader.Null), new FileSystem(p.BaseDir), out token);
+        }
+
         static int Occurrences(string text, string part)
         {
             return (text.Length - text.Replace(part, "").Length) / part.Length;

@@ -6,6 +6,24 @@ using AgentService.Platform.Modules.Default;
 namespace AgentService.Tests
 {
     /// <summary>
+    /// An additional module that keeps the installation information its uninstall is given
+    /// </summary>
+    public class RecordingModule : DefaultModule, IPlatformModule
+    {
+        public static InstallationInfo Uninstalled;
+
+        public RecordingModule() : base("Recording", "records its uninstall", ModuleCategory.AGENT_DEPENDENT) { }
+
+        protected override bool OnAttach() { return true; }
+
+        public new bool UnInstall(InstallationInfo instInfo)
+        {
+            Uninstalled = instInfo;
+            return true;
+        }
+    }
+
+    /// <summary>
     /// A mobility module that takes its time to hand an agent over and counts the agents it is given
     /// </summary>
     public class SlowMobilityModule : DefaultModule, IMobilityModule

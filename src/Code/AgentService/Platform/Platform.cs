@@ -558,8 +558,9 @@ namespace AgentService.Platform {
 					{
 						Assembly assembly = LookupAssembly(modInfo.AssemblyName,Path.Combine(conf.BaseDirPath,conf.AdditionalModulesBinPath));
 						IPlatformModule module = (IPlatformModule)FindAndCreateModule(assembly,typeName, "AgentService.Platform.Modules.IPlatformModule");
-						InstallationInfo installInfo = null;
-						if(module.UnInstall(installInfo))
+						repository.Resume();
+						InstallationInfo installInfo = repository.GetItem(modInfo.Key);
+						if(module!=null && module.UnInstall(installInfo))
 						{
 							repository.Remove(modInfo.Key);
 							conf.RemoveModule(modInfo);
@@ -568,7 +569,7 @@ namespace AgentService.Platform {
 							return true;
 						}
 						console.AppendMessage(".. [ERROR]");
-						console.WriteError("unable to uninstall module : "+module.GetLastError().Description);
+						console.WriteError("unable to uninstall module : "+(module!=null?module.GetLastError().Description:"module could not be created"));
 						return false;
 						
 					}
