@@ -1417,8 +1417,9 @@ namespace AgentService.Platform {
 						{
 						console.WriteMessage(string.Format("\t\t- persisting {0} ...",d.AID.Name));
 						AgentPersistent p = ag.GetPersistent();
-						bResult=persistence.PersistAgent(p);
-						if(bResult)
+						bool bStatus=persistence.PersistAgent(p);
+						bResult=bResult && bStatus;
+						if(bStatus)
 						{
 						console.AppendMessage(".. [OK]");
 						}
