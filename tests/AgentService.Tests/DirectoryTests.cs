@@ -74,6 +74,36 @@ namespace AgentService.Tests
         }
 
         [Fact]
+        public void ServicesRegisteredAndDeregisteredWhileOthersSearchAreKept()
+        {
+            using (Installed p = new Installed())
+            {
+                PlatformController controller = p.Run(new SyncOutput());
+                IServiceController services = controller.Services;
+                ServiceDescription weather = new ServiceDescription { Type = "weather" };
+                Thread registering = new Thread(() =>
+                {
+                    for (int i = 0; i < 1000; i++)
+                    {
+                        services.Register(Description("a" + i, "weather"));
+                        services.Register(Description("gone" + i, "news"));
+                        services.Deregister(new AID("gone" + i, "test"));
+                    }
+                });
+                registering.Start();
+                for (int i = 0; i < 1000; i++)
+                {
+                    services.Register(Description("b" + i, "weather"));
+                    services.SearchAgent(weather);
+                }
+                registering.Join();
+                Assert.Equal(2000, services.SearchAgent(weather).Length);
+                Assert.Empty(services.SearchAgent(new ServiceDescription { Type = "news" }));
+                controller.ShutdownPlatform();
+            }
+        }
+
+        [Fact]
         public void ServicesMatchOnTheFieldsTheComparisonNames()
         {
             ServiceDescription offered = new ServiceDescription { Name = "daily", Type = "weather" };

@@ -337,6 +337,7 @@ namespace AgentService.Platform.DF
             if (description == null)
                 return;
 
+            lock (descriptions)
             {
                 if (!descriptions.Contains(description))
                 {
@@ -358,10 +359,13 @@ namespace AgentService.Platform.DF
             if (description == null)
                 return;
 
-            int idx = descriptions.IndexOf(description.Aid);
-            if (idx > -1)
+            lock (descriptions)
             {
-                descriptions[idx] = description;
+                int idx = descriptions.IndexOf(description.Aid);
+                if (idx > -1)
+                {
+                    descriptions[idx] = description;
+                }
             }
         }
 
@@ -374,7 +378,10 @@ namespace AgentService.Platform.DF
         */
         public void Deregister(AID aid)
         {
-            descriptions.Remove(aid);
+            lock (descriptions)
+            {
+                descriptions.Remove(aid);
+            }
         }
         #endregion
 
