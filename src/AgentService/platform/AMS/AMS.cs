@@ -239,6 +239,7 @@ namespace AgentService.Platform.AMS
         {
             bool result = false;
 
+            lock (agents)
             lock (registeredAgents)
             {
                 int indexReg = registeredAgents.IndexOf(aid);
@@ -278,7 +279,8 @@ namespace AgentService.Platform.AMS
                             agent.State = AgentState.Killed;
                             if (bDestroy)
                             {
-                                Destroy(aid);
+                                agent.SuspendAllBehaviours();
+                                agent.RemoveAllBehaviours();
                             }
                         }
                         catch (IndexOutOfRangeException)
@@ -361,6 +363,7 @@ namespace AgentService.Platform.AMS
             lock (pendingMoveRequests)
             {
                 requestsToProcess = pendingMoveRequests.Count;
+                isMoveAgentThreadActive = requestsToProcess > 0;
             }
 
             while (requestsToProcess > 0)
@@ -414,12 +417,13 @@ namespace AgentService.Platform.AMS
                     lock (pendingMoveRequests)
                     {
                         requestsToProcess = pendingMoveRequests.Count;
+                        isMoveAgentThreadActive = requestsToProcess > 0;
                     }
                     continue;
                 }
                 Console.WriteLine("Prosecuzione..");
 
-                if (msg.Envelope.From.HapName != moveRequest.DestinationPlatform && (int)msg.Body["ticket"] != ticket)
+                if (msg.Envelope.From.HapName != moveRequest.DestinationPlatform || (int)msg.Body["ticket"] != ticket)
                 {
                     //AGENT IS NOT TRANSFERRED AND SEND ABORT TO DESTINATION AMS
                     AbortMoveOperation(ticket, destinationAMS, moveRequest.AidOfAgentToMove);
@@ -427,6 +431,7 @@ namespace AgentService.Platform.AMS
                     lock (pendingMoveRequests)
                     {
                         requestsToProcess = pendingMoveRequests.Count;
+                        isMoveAgentThreadActive = requestsToProcess > 0;
                     }
                     continue;
                 }
@@ -477,7 +482,7 @@ namespace AgentService.Platform.AMS
                                     timeout = timeout.Subtract(new TimeSpan(elapsedCounter));
                                     bool bWarn = false;
                                     bool bFailed = false;
-                                    moveAgentInterruptEvent.WaitOne(timeout, false);
+                                    moveAgentInterruptEvent.WaitOne(timeout < TimeSpan.Zero ? TimeSpan.Zero : timeout, false);
                                     if (sourceOfInterrupt == SourceOfInterrupt.TransferSuccesfull)
                                     {
                                         bWarn = true;
@@ -549,10 +554,9 @@ namespace AgentService.Platform.AMS
                 lock (pendingMoveRequests)
                 {
                     requestsToProcess = pendingMoveRequests.Count;
+                    isMoveAgentThreadActive = requestsToProcess > 0;
                 }
             }
-
-            isMoveAgentThreadActive = false;
         }
 
         private void CheckMessages()
@@ -626,12 +630,13 @@ namespace AgentService.Platform.AMS
                                 lock (pendingMoveRequests)
                                 {
                                     pendingMoveRequests.Enqueue(moveRequest);
-                                }
-                                if (!isMoveAgentThreadActive)
-                                {
-                                    moveAgentThread = new Thread(new ThreadStart(this.MoveAgent));
-                                    moveAgentThread.Name = "moveAgent";
-                                    moveAgentThread.Start();
+                                    if (!isMoveAgentThreadActive)
+                                    {
+                                        isMoveAgentThreadActive = true;
+                                        moveAgentThread = new Thread(new ThreadStart(this.MoveAgent));
+                                        moveAgentThread.Name = "moveAgent";
+                                        moveAgentThread.Start();
+                                    }
                                 }
                                 break;
 
@@ -798,7 +803,7 @@ namespace AgentService.Platform.AMS
                     }
                     lock (activeAgents)
                     {
-                        activeAgents.Add(aid);
+                        activeAgents.Add(moveRequest.AidOfAgentToMove);
                     }
 
                     lock (agents)

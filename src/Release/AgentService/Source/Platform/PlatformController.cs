@@ -397,6 +397,16 @@ namespace AgentService.Platform
             {
                 bRunShell = false;
                 bBound = false;
+                //wake the command router up, so that it sees the unbinding and ends
+                while(cmdThread.IsAlive)
+                {
+                    lock(cmdThread)
+                    {
+                        if(cmdThread.ThreadState == ThreadState.Suspended)
+                            cmdThread.Resume();
+                    }
+                    Thread.Sleep(10);
+                }
             }
         }
         /// <summary>
@@ -491,6 +501,12 @@ namespace AgentService.Platform
                 console.WriteLineMessage("Platform is stopping..");
                 platform.SetState(PlatformState.Stopping,platformToken);
 
+                if(wcfserver != null)
+                {
+                    console.WriteLineMessage("\t[Stopping] - 3 - Stopping WCFServer...");
+                    wcfserver.stopServer();
+                    wcfserver = null;
+                }
                 console.WriteLineMessage("\t[Stopping] - 2 - Stopping and Persisting User Agents...");
                 platform.StopAndPersistUserAgents();
                 console.WriteLineMessage("\t[Stopping] - 1 - Stopping and Persisting Core Agents...");
