@@ -26,7 +26,10 @@ namespace AgentService.Tests
         [Fact]
         public void LinkedQueueKeepsOrder()
         {
-            AssertFifo(new LinkedCommandQueue(), 5);
+            LinkedCommandQueue queue = new LinkedCommandQueue();
+            // the shell posts no command once its input has ended: the router is given none
+            queue.EnQueue(null);
+            AssertFifo(queue, 5);
         }
 
         [Fact]

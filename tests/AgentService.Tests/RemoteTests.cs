@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using AgentService.Agent.Runtime;
@@ -91,7 +92,15 @@ namespace AgentService.Tests
                 IRemoteRegisterClient register = Registered(url);
                 IRemoteMsgClient messages = Client<IRemoteMsgClient>(url, "ASmsgc");
 
+                // the visitor waits on the server for the answer while it sends through the same client
+                RemoteMsgClient served = (RemoteMsgClient)typeof(AgentService.WCFServer.ASWCFServer).GetField("msgc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller.WCFServer);
+                AgentMessage waited = null;
+                Thread waiting = new Thread(() => waited = served.WaitForMessage(Visitor)) { IsBackground = true };
+                waiting.Start();
+                Thread.Sleep(300);
                 Assert.True(messages.SendMessage(Text("hi", new AID("echo", "test"))));
+                Assert.True(waiting.Join(10000));
+                Assert.Equal("echo: hi", waited.Body["text"]);
                 WaitForEvent(Client<IRemoteEventsDispatcher>(url, "ASevdsp"), "SimpleMessage");
                 AgentMessage reply = messages.ReceiveMessage(Visitor);
                 Assert.Equal("echo: hi", reply.Body["text"]);
