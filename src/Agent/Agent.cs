@@ -20,7 +20,7 @@ namespace AgentService.Agent
     public class Agent
         : IAgent
     {
-        #region Procatela
+        #region Event proxy
         private ConversationDelegate convHandler;
         private DefaultAgentEventProxy eventProxy;
 
@@ -687,7 +687,7 @@ namespace AgentService.Agent
             //Le decimos el objeto a través del cual el substrato capta los eventos.
             this.eventProxy.bForwardEvents = true;
             this.runtime.PersistenceSvc.BindEvents(this.eventProxy);
-            ((IRuntimeBindable)this.runtime.MessageSvc).BindEvents(this.eventProxy);
+            this.runtime.MessageSvc.BindEvents(this.eventProxy);
             this.runtime.LogSvc.BindEvents(this.eventProxy);
             this.runtime.WPageSvc.BindEvents(this.eventProxy);
             this.runtime.YPageSvc.BindEvents(this.eventProxy);
@@ -825,10 +825,7 @@ namespace AgentService.Agent
 
         private void HandleConversation(Object sender, ConversationArgs args)
         {
-            AgentService.Agent.Runtime.DefaultAgentContext pContext =
-                new AgentService.Agent.Runtime.DefaultAgentContext(this);
-
-            template.HandleConversation(pContext, args);
+            template.HandleConversation(new AgentService.Agent.Runtime.DefaultAgentContext(this), args);
         }
 
         #endregion Public Methods
@@ -949,8 +946,7 @@ namespace AgentService.Agent
                     }
                     if (persistAgent != null)
                     {
-                        PersistenceEventArgs args = new PersistenceEventArgs(this.GetPersistent());
-                        persistAgent(this, args);
+                        persistAgent(this, new PersistenceEventArgs(this.GetPersistent()));
                     }
                 }
             }
@@ -1028,7 +1024,7 @@ namespace AgentService.Agent
         }
         #endregion
 
-        #region Variables Castys
+        #region Knowledge management
 
         private void Unbind()
         {
@@ -1036,7 +1032,7 @@ namespace AgentService.Agent
             runtime.YPageSvc.UnbindEvents(eventProxy);
             runtime.WPageSvc.UnbindEvents(eventProxy);
             runtime.LogSvc.UnbindEvents(eventProxy);
-            ((IRuntimeBindable)runtime.MessageSvc).UnbindEvents(eventProxy);
+            runtime.MessageSvc.UnbindEvents(eventProxy);
             runtime.PersistenceSvc.UnbindEvents(eventProxy);
             runtime.MessageSvc.OnIncomingConversation-= convHandler;
             this.eventProxy.bForwardEvents = false;

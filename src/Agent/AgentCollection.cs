@@ -109,7 +109,7 @@ namespace AgentService.Agent
 		public IEnumerator GetEnumerator() 
         {
 			this.Reset();
-			return (IEnumerator) this;
+			return this;
 		}
 		
 		//IEnumerator methods
@@ -142,7 +142,7 @@ namespace AgentService.Agent
         {
 			if (item == null) throw new ArgumentNullException("item", "cannot Add a null item");
 			for(int i = 0 ; i < this.size; i++) {
-				IAgent ag = this.items[i] as IAgent;
+				IAgent ag = this.items[i];
 				if(ag.AID.Equals(item.AID)) {
 					throw new AgentException("there is an agent with the same AID in the collection");
 				}

@@ -31,7 +31,7 @@ namespace AgentService.Agent
 			this.platform = null;
 		}
 		
-		#region IAgentFactory Members
+		#region AbstractAgentFactory Members
 		public override IAgent CreateAgent(AID aid, string fullTemplateName, bool bPersist)
 		{
 			TypeDescriptor template = platform.Storage.GetAssemblyFor(fullTemplateName);
@@ -142,8 +142,8 @@ namespace AgentService.Agent
 			
 			ILogClient loggingClient = platform.Logging.CreateClient(agent.AID, agent.GetHashCode());
 			IPersistenceClient persistenceClient = platform.Persistence.CreateClient(agent.AID);
-			IYellowPagesClient ypClient = new DefaultYellowPagesClient(agent.AID, (IYellowPagesServer) platform.YellowPageSvc);
-			IWhitePagesClient wpClient = new DefaultWhitePagesClient(agent.AID, (IWhitePagesServer)platform.WhitePageSvc);
+			IYellowPagesClient ypClient = new DefaultYellowPagesClient(agent.AID, platform.YellowPageSvc);
+			IWhitePagesClient wpClient = new DefaultWhitePagesClient(agent.AID, platform.WhitePageSvc);
 			IAgentConsole consoleBlackBoard = platform.Console.BlackBoard;
 			IMobilityClient mobilityClient = new DefaultMobilityClient(platform.ams);
 			ConsoleProxy proxy = new ConsoleProxy(agent.AID.Name, consoleBlackBoard);

@@ -39,7 +39,7 @@ namespace AgentService.Agent {
         }
 
         //-------------------------------------------- ICollection ---------------------------------
-        #region ICollection mebers
+        #region ICollection members
 
         //------------------------------------------- Properties -----------------------------------
         public int Count {

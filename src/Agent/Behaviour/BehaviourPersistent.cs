@@ -137,16 +137,16 @@ namespace AgentService.Agent.Behaviour
         {
             if (item != null) {
                 int fIndex = size;
-                int lenght = size;
+                int length = size;
                 for (int i = 0; i < size; i++) {
                     if (items[i] == item && fIndex == size) {
                         fIndex = i;
-                        lenght--;
+                        length--;
                     }
                     if (fIndex < i)
                         items[fIndex++] = items[i];
                 }
-                size = lenght;
+                size = length;
             }
         }
 
@@ -154,16 +154,16 @@ namespace AgentService.Agent.Behaviour
         {
             if (item != null) {
                 int fIndex = size;
-                int lenght = size;
+                int length = size;
                 for (int i = 0; i < size; i++) {
                     if (items[i].Name == item.Name && fIndex == size) {
                         fIndex = i;
-                        lenght--;
+                        length--;
                     }
                     if (fIndex < i)
                         items[fIndex++] = items[i];
                 }
-                size = lenght;
+                size = length;
             }
         }
 

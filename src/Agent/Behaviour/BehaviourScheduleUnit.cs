@@ -135,7 +135,7 @@ namespace AgentService.Agent.Behaviour
 		/// <summary>
 		/// Ends the thread when its behaviour is removed
 		/// </summary>
-		public void Finalize()
+		public void Abort()
 		{
 			if (thread != null && thread.IsAlive && thread != Thread.CurrentThread)
 				thread.Abort();

@@ -122,7 +122,7 @@ namespace AgentService.Agent.Behaviour
 					//remove references
 					foreach(BehaviourThreadUnit behUnit in unit.behaviour.threads)
 					{
-						behUnit.Finalize() ;
+						behUnit.Abort() ;
 					}
 					//change behaviour state
 					unit.behaviour.State = BehaviourState.Terminated ;
@@ -142,7 +142,7 @@ namespace AgentService.Agent.Behaviour
 
 				foreach(BehaviourThreadUnit behUnit in unit.behaviour.threads)
 				{
-					behUnit.Finalize() ;
+					behUnit.Abort() ;
 				}
 				if(bModifyState)
 				{
@@ -157,7 +157,7 @@ namespace AgentService.Agent.Behaviour
 
 				foreach(BehaviourThreadUnit behUnit in unit.behaviour.threads)
 				{
-					behUnit.Finalize() ;
+					behUnit.Abort() ;
 				}
 				if(bModifyState)
 				{
@@ -172,7 +172,7 @@ namespace AgentService.Agent.Behaviour
 
 				foreach(BehaviourThreadUnit behUnit in unit.behaviour.threads)
 				{
-					behUnit.Finalize() ;
+					behUnit.Abort() ;
 				}
 				if(bModifyState)
 				{

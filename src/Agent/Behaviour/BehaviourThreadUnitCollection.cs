@@ -111,7 +111,7 @@ namespace AgentService.Agent.Behaviour
 		public IEnumerator GetEnumerator() 
         {
 			this.Reset();
-			return (IEnumerator) this;
+			return this;
 		}
 		
 		//IEnumerator methods

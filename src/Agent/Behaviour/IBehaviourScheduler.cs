@@ -22,7 +22,7 @@ namespace AgentService.Agent.Behaviour
     {
         void Add(Behaviour behaviour);
         void Add(Behaviour behaviour, ThreadPriority priority);
-        void Remove(Behaviour behaviuour);
+        void Remove(Behaviour behaviour);
         void RemoveAll(bool bModifyState);
         void Start(Behaviour behaviour);
         void StartAll();

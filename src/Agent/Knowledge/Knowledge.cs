@@ -125,12 +125,12 @@ namespace AgentService.Agent.Knowledge
 			}
 		}
 		
-		protected void AddItem(string itemIdentifier, Type typeName, Object reference)
+		protected void AddItem(string itemIdentifier, Type type, Object reference)
 		{
 			if(items.Contains(itemIdentifier))
 				 throw new KnowledgeItemAlreadyExistException(itemIdentifier, name);
 
-			items.Add(itemIdentifier, new KnowledgeItem(itemIdentifier, typeName,reference));
+			items.Add(itemIdentifier, new KnowledgeItem(itemIdentifier, type,reference));
 		}
 
 		public string[] GetItemsId()
@@ -192,8 +192,7 @@ namespace AgentService.Agent.Knowledge
 			bf.Binder = new ASBinder();			
 			bf.Serialize(ms,original);		
 			ms.Position = 0;
-			Hashtable ht = bf.Deserialize(ms) as Hashtable;
-			return ht;
+			return bf.Deserialize(ms) as Hashtable;
 		}
 
 		public KnowledgePersistent GetPersistent()

@@ -165,7 +165,7 @@ namespace AgentService.Agent.Knowledge
             if (item != null)
             {
                 int start = size;
-                int size2 = size;
+                int newSize = size;
 
                 // collapsing the items
                 for (int i = 0; i < size; i++)
@@ -173,7 +173,7 @@ namespace AgentService.Agent.Knowledge
                     if (items[i] == item && start == size)
                     {
                         start = i;
-                        size2--;
+                        newSize--;
                     }
 
                     if (start < i)
@@ -181,7 +181,7 @@ namespace AgentService.Agent.Knowledge
                         items[start++] = items[i];
                     }
                 }
-                size = size2;
+                size = newSize;
             }
         }
 
