@@ -451,15 +451,14 @@ namespace AgentService.Agent.Runtime
 
         private bool handleSignal(MessageBody body)
         {
-            ConversationBody msg = body as ConversationBody;
-            if (msg != null)
+            ConversationBody conBody = body as ConversationBody;
+            if (conBody != null)
             {
-                if (msg.Verb == ConversationProtocol.Signal)
+                if (conBody.Verb == ConversationProtocol.Signal)
                 {
                     try
                     {
-                        object oCode = msg[StatusCodeLabel];
-                        statusCode = (ConversationStatusCode)oCode;
+                        statusCode = (ConversationStatusCode)conBody[StatusCodeLabel];
                     }
                     catch (InvalidCastException)
                     {

@@ -193,11 +193,11 @@ namespace AgentService.Agent.Runtime{
                         {
                             // If it is persistent there is need to create the 
                             // BehaviourPersistent
-                            BehaviourPersistent bpersisten = new BehaviourPersistent(name,
+                            BehaviourPersistent bpersistent = new BehaviourPersistent(name,
                                                                                     BehaviourState.Ready,
                                                                                     type.FullName,
                                                                                     knowledges);
-                            agent.Persistent.PersistedBehaviours.Add(bpersisten);
+                            agent.Persistent.PersistedBehaviours.Add(bpersistent);
                         }
                     }
 

@@ -13,15 +13,15 @@ namespace AgentService.Agent.Runtime
 			this.agent = agent;
 		}
 		
-		#region IModuleInterface methods
+		#region IFactoryContext members
 		
 		public void CreateKnowledge(Type type, string name, Knowledge.PersistenceMode pMode, params object[] args)
 		{
-			Platform.Modules.TypeDescriptor kDecriptor = new Platform.Modules.TypeDescriptor(type);
+			Platform.Modules.TypeDescriptor kDescriptor = new Platform.Modules.TypeDescriptor(type);
 			
 			lock(agent.Knowledges)
 			{
-				if(agent.KnowledgeTypes.Contains(kDecriptor))
+				if(agent.KnowledgeTypes.Contains(kDescriptor))
 				{
 					Knowledge.Knowledge knowledge = null;
 				
@@ -94,6 +94,6 @@ namespace AgentService.Agent.Runtime
 				}
 			}
 		}
-		#endregion IModuleInterface methods	
+		#endregion IFactoryContext members	
 	} // DefaultFactoryContext
 }

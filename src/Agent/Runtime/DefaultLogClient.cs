@@ -67,8 +67,7 @@ namespace AgentService.Agent.Runtime
 		public void Append(LoggingLevel level, string message)
 		{
             // this is a very critical section because writing could lock the runtime attempting to print logging messages
-            object o;
-            lock (o = writer)
+            lock (writer)
 			{
 				if (!bOpen)
 					throw new InvalidOperationException("Session is not open");
@@ -94,8 +93,7 @@ namespace AgentService.Agent.Runtime
 
 			if (!bClosed)
 			{
-				object o;
-				lock (o = this.writer)
+				lock (this.writer)
 				{
 					if (bOpen)
 					{
@@ -125,8 +123,7 @@ namespace AgentService.Agent.Runtime
 			if (bClosed) 
 				throw new InvalidOperationException("Cannot re-open a logging session");
 
-			object o;
-			lock (o = this.writer)
+			lock (this.writer)
 			{
 				if (!bOpen) 
 				{

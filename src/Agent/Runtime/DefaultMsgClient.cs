@@ -17,13 +17,13 @@ namespace AgentService.Agent.Runtime
 		// Range is a safety value for the maximum range of counter module that might be used to avoid possible
 		// conflicts with some conversation sharing the same ID
 		private const int Range = 50;
-		private const int Threesold = 45;
+		private const int Threshold = 45;
 
 		/// <summary>
 		/// This delegates must be called from message client creator to figure the creation of the incoming conversation
 		/// generated from a peer agent
 		/// </summary>
-		ConversationDelegate bc;
+		ConversationDelegate incomingConversation;
 
 		/// <summary>
 		/// Event indicating an incoming conversation
@@ -31,9 +31,9 @@ namespace AgentService.Agent.Runtime
 		public event ConversationDelegate OnIncomingConversation
 		{
             [MethodImpl(MethodImplOptions.Synchronized)]
-			add { bc += value; }
+			add { incomingConversation += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-			remove { bc -= value; }
+			remove { incomingConversation -= value; }
 		}
 
 
@@ -153,9 +153,7 @@ namespace AgentService.Agent.Runtime
 
 		public AgentDelegate GetStopAgentDelegate()
 		{
-			AgentDelegate d = new AgentDelegate(this.stopConversations);
-			
-			return d;
+			return new AgentDelegate(this.stopConversations);
 		}
 
 
@@ -195,12 +193,9 @@ namespace AgentService.Agent.Runtime
 		/// <returns>True if there is at least one message in the MTS</returns>
 		public bool HasMessages()
 		{
-			AgentMessage message;
-
 			lock (this)
 			{
-				message = mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false);
-				return (message == null ? false: true); 
+				return mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false) != null; 
 			}
 		}
 
@@ -226,13 +221,9 @@ namespace AgentService.Agent.Runtime
 		/// <returns></returns>
 		public AgentMessage ReceiveMessage()
 		{
-			AgentMessage message = null;
-
 			lock (this)
 			{
-				message = mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, true);
-
-				return message;
+				return mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, true);
 			}
 		}
 
@@ -321,12 +312,9 @@ namespace AgentService.Agent.Runtime
 		/// <returns></returns>
 		public AgentMessage PeekMessage()
 		{
-			AgentMessage message;
-
 			lock (this)
 			{
-				message = mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false);
-				return message;	
+				return mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false);	
 			}
 		}
 
@@ -348,13 +336,9 @@ namespace AgentService.Agent.Runtime
                                         && msg.ConversationId.Equals("ServiceMessage")));
 					});
 
-			// costruisco il messaggio
-			AgentMessageCollection messages;
-
 			lock (this)
 			{
-				messages = mtsGateway.GetMessages(aid, filter, 0, bRemove);
-				return messages;
+				return mtsGateway.GetMessages(aid, filter, 0, bRemove);
 			}
 		}
 
@@ -365,12 +349,9 @@ namespace AgentService.Agent.Runtime
 		/// <returns></returns>
 		public AgentMessageCollection GetAllMessages(bool bRemove)
 		{
-			AgentMessageCollection messages;
-
 			lock (this)
 			{
-				messages = mtsGateway.GetMessages(aid, NoConvMessageFilter.Instance, 0, bRemove);	
-				return messages;
+				return mtsGateway.GetMessages(aid, NoConvMessageFilter.Instance, 0, bRemove);
 			}
 		}
 
@@ -400,11 +381,10 @@ namespace AgentService.Agent.Runtime
 		/// <returns></returns>
 		public int GetNewConversationId(AID peer, int conversationId)
 		{
-			object o;
 
 			while (true)
 			{
-				lock (o = synchFlag)
+				lock (synchFlag)
 				{
 					if (conversationId != 0)
 					{
@@ -420,7 +400,7 @@ namespace AgentService.Agent.Runtime
 
 								bFull = (counter == Range -1);
 
-								if (counter > Threesold)
+								if (counter > Threshold)
 								{
 									if (freeQueue == null)
 									{
@@ -480,11 +460,10 @@ namespace AgentService.Agent.Runtime
 		/// <param name="conversationId"></param>
 		internal void RemoveConversationId(string conversationId)
 		{
-			object o;
 			int id;
 			int.TryParse(conversationId, out id);
 
-			lock (o = synchFlag)
+			lock (synchFlag)
 			{
 				// release se in lista
 				if (activeConversations.Contains(id))
@@ -500,11 +479,10 @@ namespace AgentService.Agent.Runtime
 		/// <param name="conversationId"></param>
 		public void RemoveTempConversationId(string conversationId)
 		{
-			object o;
 			int id;
 			int.TryParse(conversationId, out id);
 
-			lock (o = synchFlag)
+			lock (synchFlag)
 			{
 				// release se in lista
 				if (tempConversations.Contains(id))
@@ -535,9 +513,8 @@ namespace AgentService.Agent.Runtime
 		/// <param name="convId"></param>
 		public void PromoteConversationId(int convId)
 		{
-			object o;
 
-			lock (o = synchFlag)
+			lock (synchFlag)
 			{
 				// inserisco nella lista
 				activeConversations.Add(convId);
@@ -561,7 +538,7 @@ namespace AgentService.Agent.Runtime
 				return -1;
 
 			// stesso discorso fatto per getId
-			if (counter > Threesold)
+			if (counter > Threshold)
 			{
 				if (freeQueue == null)
 				{
@@ -630,7 +607,7 @@ namespace AgentService.Agent.Runtime
 				bFull = false;
 
 				// set the free item in the queue
-				if (counter > Threesold)
+				if (counter > Threshold)
 				{
 					try
 					{
@@ -716,7 +693,7 @@ namespace AgentService.Agent.Runtime
 
 								// chiamo il delegato
 								ConversationArgs args = new ConversationArgs(conv);
-								bc(this, args);
+								incomingConversation(this, args);
 					
 								break;
 							}
@@ -794,8 +771,7 @@ namespace AgentService.Agent.Runtime
 			
 			// this code is critical for other conversation performances, so I change
 			// temporarly the thread's priority to speed up these
-			object o;
-			lock (o = synchFlag)
+			lock (synchFlag)
 			{
 				// this struct is critical
 				// getting thread to speed up these critical operations

@@ -29,7 +29,7 @@ namespace AgentService.Agent.Runtime
 			this.whitePagesServer = whitePagesServer;
 		}
 		
-		#region IRuntimeBindable Membri di
+		#region IRuntimeBindable Members
 		
 		public void BindEvents(IAgentEventProxy proxy)
 		{

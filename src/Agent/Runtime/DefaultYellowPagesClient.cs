@@ -20,14 +20,14 @@ namespace AgentService.Agent.Runtime {
             this.yellowPagesServer = yellowPagesServer;
         }
 
-		#region IYellowPages Members
+		#region IYellowPagesClient Members
 
 		/// <summary>
 		/// Cerca un agente dall'interno della yellow pages nota dalla runtime
 		/// </summary>
 		/// <remarks>
 		/// Created: 18/10/2004 17.29.32
-		/// <seealso cref="IYellowPages.SearchAgent(ServiceDescription, ServiceComparison, SearchConstraints)"/>
+		/// <seealso cref="IYellowPagesClient.SearchAgent(ServiceDescription, ServiceComparison, SearchConstraints)"/>
 		/// </remarks>
 		public DFAgentDescription[] SearchAgent(ServiceDescription sd) { 
 			lock (yellowPagesServer) {
@@ -40,7 +40,7 @@ namespace AgentService.Agent.Runtime {
 		/// </summary>
 		/// <remarks>
 		/// Created: 18/10/2004 17.29.50
-		/// <seealso cref="IYellowPages.SearchAgent(ServiceDescription, ServiceComparison, SearchConstraints)"/>
+		/// <seealso cref="IYellowPagesClient.SearchAgent(ServiceDescription, ServiceComparison, SearchConstraints)"/>
 		/// </remarks>
 		public DFAgentDescription[] SearchAgent(ServiceDescription sd, ServiceComparison flags) { 
 			lock (yellowPagesServer) {
@@ -53,7 +53,7 @@ namespace AgentService.Agent.Runtime {
 		/// </summary>
 		/// <remarks>
 		/// Created: 18/10/2004 17.30.09
-		/// <seealso cref="IYellowPages.SearchAgent(ServiceDescription, ServiceComparison, SearchConstraints)"/>
+		/// <seealso cref="IYellowPagesClient.SearchAgent(ServiceDescription, ServiceComparison, SearchConstraints)"/>
 		/// </remarks>
 		public DFAgentDescription[] SearchAgent(ServiceDescription sd, SearchConstraints constraint) { 
 			lock (yellowPagesServer) {
@@ -66,7 +66,7 @@ namespace AgentService.Agent.Runtime {
 		/// </summary>
 		/// <remarks>
 		/// Created: 18/10/2004 17.30.15
-		/// <seealso cref="IYellowPages.SearchAgent(ServiceDescription, ServiceComparison, SearchConstraints)"/>
+		/// <seealso cref="IYellowPagesClient.SearchAgent(ServiceDescription, ServiceComparison, SearchConstraints)"/>
 		/// </remarks>
 		public DFAgentDescription[] SearchAgent(ServiceDescription sd, ServiceComparison flags, SearchConstraints constraint) { 
 			lock (yellowPagesServer) {
@@ -79,7 +79,7 @@ namespace AgentService.Agent.Runtime {
 		/// </summary>
 		/// <remarks>
 		/// Created: 18/10/2004 17.30.26
-		/// <seealso cref="IYellowPages.Register(DFAgentDescription)"/>
+		/// <seealso cref="IYellowPagesClient.Register(DFAgentDescription)"/>
 		/// </remarks>
 		public void Register(DFAgentDescription description) {
 			lock (yellowPagesServer) {
@@ -93,7 +93,7 @@ namespace AgentService.Agent.Runtime {
 		/// </summary>
 		/// <remarks>
 		/// Created: 18/10/2004 17.31.10
-		/// <seealso cref="IYellowPages.Edit(DFAgentDescription)"/>
+		/// <seealso cref="IYellowPagesClient.Edit(DFAgentDescription)"/>
 		/// </remarks>
 		public void Edit(DFAgentDescription description) {
 			lock (yellowPagesServer) {
@@ -107,7 +107,7 @@ namespace AgentService.Agent.Runtime {
 		/// </summary>
 		/// <remarks>
 		/// Created: 18/10/2004 17.31.39
-		/// <seealso cref="IYellowPages.Deregister"/>
+		/// <seealso cref="IYellowPagesClient.Deregister"/>
 		/// </remarks>
 		public void Deregister() {
 			lock (yellowPagesServer) {
@@ -120,7 +120,7 @@ namespace AgentService.Agent.Runtime {
 		/// </summary>
 		/// <remarks>
 		/// Created: 18/10/2004 17.31.54
-		/// <seealso cref="IYellowPages.Deregister(DFAgentDescription)"/>
+		/// <seealso cref="IYellowPagesClient.Deregister(AgentService.Platform.AMS.AID)"/>
 		/// </remarks>
 		public void Deregister(AID aid) { 
 			lock (yellowPagesServer) {
@@ -138,7 +138,7 @@ namespace AgentService.Agent.Runtime {
 		/// <para>
 		/// Created: 16/12/2004 14.40.44
 		/// </para>
-		/// <para>Peruse also: <seealso cref="IYellowPagesClient"/></para>
+		/// <para>See also: <seealso cref="IYellowPagesClient"/></para>
 		/// </remarks>
 		public void BindEvents(IAgentEventProxy proxy) {}
 
@@ -149,7 +149,7 @@ namespace AgentService.Agent.Runtime {
 		/// <para>
 		/// Created: 16/12/2004 14.40.44
 		/// </para>
-		/// <para>Peruse also: <seealso cref="IYellowPagesClient"/></para>
+		/// <para>See also: <seealso cref="IYellowPagesClient"/></para>
 		/// </remarks>
 		public void UnbindEvents(IAgentEventProxy proxy) {}
         #endregion

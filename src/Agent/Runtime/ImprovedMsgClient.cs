@@ -337,7 +337,7 @@ namespace AgentService.Agent.Runtime
         public IOntologicalConversation OpenConversation(AID to, AgentService.Ontology.Ontology onto)
         {
             OntologicalConversation call = new OntologicalConversation(this, this.aid, to, onto);
-            conversations.Add((IConversation)call);
+            conversations.Add(call);
             return call;
         }
 
@@ -349,7 +349,7 @@ namespace AgentService.Agent.Runtime
         public IConversation OpenConversation(AID to)
         {
             ImprovedConversation call = new ImprovedConversation(this, aid, to);
-            conversations.Add((IConversation)call);
+            conversations.Add(call);
             return call;
         }
                
@@ -365,12 +365,10 @@ namespace AgentService.Agent.Runtime
         {
             lock (this)
             {
-                AgentMessage msg = mtsGateway.GetMessage(
+                return mtsGateway.GetMessage(
                     aid,
                     NoConvMessageFilter.Instance,
-                    false);
-
-                return msg != null;
+                    false) != null;
             }
         }
 
@@ -635,8 +633,8 @@ namespace AgentService.Agent.Runtime
                     throw new Exception("Unable to find the assembly containing the ontology " + body.Ontology.Name);
 
                 // invoke the Instance property
-                System.Reflection.PropertyInfo instanceInstanceInfo = ontoType.GetProperty("Instance");
-                AgentService.Ontology.Ontology onto = (AgentService.Ontology.Ontology) instanceInstanceInfo.GetValue(null,null);
+                System.Reflection.PropertyInfo instanceProperty = ontoType.GetProperty("Instance");
+                AgentService.Ontology.Ontology onto = (AgentService.Ontology.Ontology) instanceProperty.GetValue(null,null);
 
                 res = new OntologicalConversation(this, msg, onto);
             }

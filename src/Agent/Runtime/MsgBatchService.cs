@@ -67,8 +67,7 @@ namespace AgentService.Agent.Runtime
         /// <returns></returns>
         public bool HasMessages()
         {
-            AgentMessage message = mts.GetMessage(aid, NoConvMessageFilter.Instance, false);
-            return (message != null);
+            return mts.GetMessage(aid, NoConvMessageFilter.Instance, false) != null;
         }
 
         /// <summary>
@@ -89,8 +88,7 @@ namespace AgentService.Agent.Runtime
         /// <returns>The first message in the queue</returns>
         public AgentMessage ReceiveMessage()
         {
-            AgentMessage message = mts.GetMessage(aid, NoConvMessageFilter.Instance, true);
-            return message;
+            return mts.GetMessage(aid, NoConvMessageFilter.Instance, true);
         }
 
         /// <summary>
@@ -149,8 +147,7 @@ namespace AgentService.Agent.Runtime
         {
             lock (this)
             {
-                AgentMessage returnValue = mts.GetMessage(aid, NoConvMessageFilter.Instance, false);
-                return returnValue;
+                return mts.GetMessage(aid, NoConvMessageFilter.Instance, false);
             }
         }
 
@@ -162,8 +159,7 @@ namespace AgentService.Agent.Runtime
         {
             lock (this)
             {
-                AgentMessageCollection returnValue = mts.GetMessages(aid, NoConvMessageFilter.Instance, 0, bRemove);
-                return returnValue;
+                return mts.GetMessages(aid, NoConvMessageFilter.Instance, 0, bRemove);
             }
         }
 

@@ -213,8 +213,7 @@ namespace AgentService.Agent.Runtime
 		{
 			if(this.state == ConversationState.Accepted || this.state == ConversationState.Communicating || this.state== ConversationState.Completed)
 			{
-				AgentMessage tmpMsg = this.msgClient.GetMessage(this.owner,this.convId,false);
-				return tmpMsg != null ;
+				return this.msgClient.GetMessage(this.owner,this.convId,false) != null ;
 			}
 			else if(this.state== ConversationState.Initial)
 			{
@@ -419,8 +418,7 @@ namespace AgentService.Agent.Runtime
 				{
 					try
 					{
-						object obj = conBody[StatusCodeLabel];
-						statusCode = (ConversationStatusCode)obj ;
+						statusCode = (ConversationStatusCode)conBody[StatusCodeLabel] ;
 					}
 					catch(InvalidCastException)
 					{

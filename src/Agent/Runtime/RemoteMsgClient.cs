@@ -199,9 +199,7 @@ namespace AgentService.Agent.Runtime
 		{
 			lock (this)
 			{
-				AgentMessage message = null;
-				message = this.mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, true);
-				return message;
+				return this.mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, true);
 			}
 		}
 
@@ -259,8 +257,7 @@ namespace AgentService.Agent.Runtime
 		{
 			lock (this)
 			{
-				AgentMessage msg = this.mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false);
-				return msg;
+				return this.mtsGateway.GetMessage(aid, NoConvMessageFilter.Instance, false);
 			}
 		}
 
@@ -273,8 +270,7 @@ namespace AgentService.Agent.Runtime
 			
 			lock (this)
 			{
-				AgentMessageCollection messages = this.mtsGateway.GetMessages(aid, filter, 0, bRemove);
-				return messages;
+				return this.mtsGateway.GetMessages(aid, filter, 0, bRemove);
 			}
 		}
 
@@ -282,8 +278,7 @@ namespace AgentService.Agent.Runtime
 		{
 			lock (this)
 			{
-				AgentMessageCollection messages = this.mtsGateway.GetMessages(aid, NoConvMessageFilter.Instance, 0, bRemove);
-				return messages;
+				return this.mtsGateway.GetMessages(aid, NoConvMessageFilter.Instance, 0, bRemove);
 			}
 		}
 

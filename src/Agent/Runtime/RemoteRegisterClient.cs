@@ -130,9 +130,8 @@ namespace AgentService.Agent.Runtime
                     }
                     foreach (string key in toRemove)
                     {
-                        string k = key;
-                        RegisteredAID.Remove(k);
-                        DeregisterPlatform(k);
+                        RegisteredAID.Remove(key);
+                        DeregisterPlatform(key);
                         rmevd.Timings.Remove(key);
                     }
                     toRemove.Clear();
