@@ -399,7 +399,7 @@ namespace AgentService.Platform {
 		/// Creates a new instance of Platform. 
 		/// </summary>
 		/// <param name="console">an instance of IPlatformConsole</param>
-		/// <param name="path">an instance of PathManager</param>
+		/// <param name="path">an instance of FileSystem</param>
 		/// <remarks>your solution will be highly coupled with platform. Please not use it.</remarks>
 		public Platform(string confFile,
 		                ManagerFactory managerFactory, 
@@ -630,11 +630,11 @@ namespace AgentService.Platform {
 				state = PlatformState.UNBOUND;
 				console.AppendMessage(".. [OK]");
 				
-				bool IsFirstStart;
+				bool bCoreModulesInstalled;
 				if(conf.IsFirstStart)
 				{
 					conf.BeginUpdate();					
-					IsFirstStart=true;
+					bCoreModulesInstalled=true;
 					
 					//create the install repository
 					console.WriteMessage("  [Binding] - 2 - Creating installation information repository...");
@@ -648,7 +648,7 @@ namespace AgentService.Platform {
 					if(!InstallCoreModule(conf.StorageModule,ModuleCategory.STORAGE))
 					{
 						console.AppendMessage(".. [ERROR]");
-						IsFirstStart=false;
+						bCoreModulesInstalled=false;
 					}
 					else
 					{
@@ -661,7 +661,7 @@ namespace AgentService.Platform {
 					if(!InstallCoreModule(conf.PersistenceModule,ModuleCategory.PERSISTENCE))
 					{
 						console.AppendMessage(".. [ERROR]");
-						IsFirstStart=false;
+						bCoreModulesInstalled=false;
 					}
 					else
 					{
@@ -674,7 +674,7 @@ namespace AgentService.Platform {
 					if(!InstallCoreModule(conf.MessagingModule,ModuleCategory.COMMUNICATION))
 					{
 						console.AppendMessage(".. [ERROR]");
-						IsFirstStart=false;
+						bCoreModulesInstalled=false;
 					}
 					else
 					{
@@ -687,7 +687,7 @@ namespace AgentService.Platform {
 					if(!InstallCoreModule(conf.LoggingModule,ModuleCategory.LOGGING))
 					{
 						console.AppendMessage(".. [ERROR]");
-						IsFirstStart=false;
+						bCoreModulesInstalled=false;
 					}
 					else
 					{
@@ -698,7 +698,7 @@ namespace AgentService.Platform {
 					}
 					//installs additional user modules, only if core modules 
 					//where installed correctly
-					if(IsFirstStart)
+					if(bCoreModulesInstalled)
 					{
 						console.WriteLineMessage("  [Binding] - 4 - Installing Additional Modules...");
 						if(conf.AdditionalModules.Length>0)
@@ -1006,11 +1006,11 @@ namespace AgentService.Platform {
 		/// <param name="path">a path containing this assembly</param>
 		private Assembly LookupAssembly(string assemblyName, string path)
 		{
-			string v = Path.GetFileNameWithoutExtension(assemblyName);
-			Assembly[] loadedAsssemblies = AppDomain.CurrentDomain.GetAssemblies();
-			foreach(Assembly a in loadedAsssemblies)
+			string simpleName = Path.GetFileNameWithoutExtension(assemblyName);
+			Assembly[] loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies();
+			foreach(Assembly a in loadedAssemblies)
 			{
-				if(string.Compare(a.GetName().Name,v,true)==0)
+				if(string.Compare(a.GetName().Name,simpleName,true)==0)
 					return a;
 			}
 			string fullyQualifiedName = Path.Combine(path,assemblyName);
@@ -1119,21 +1119,21 @@ namespace AgentService.Platform {
 			if(conf.Properties.ContainsKey("system.factory.typename") 
 			   && conf.Properties.ContainsKey("system.factory.assembly"))
 			{
-			string agentClassName = conf.Properties["system.factory.typename"];
-			string agentAssemblyFileName = conf.Properties["system.factory.assembly"];
+			string factoryTypeName = conf.Properties["system.factory.typename"];
+			string factoryAssemblyFileName = conf.Properties["system.factory.assembly"];
 			try
 			{
-				console.WriteLineMessage(" \t - factory assembly: " + Path.Combine(Configuration.BaseDirPath,agentAssemblyFileName) + " ");
-				console.WriteLineMessage("\t\t - factory type: " + agentClassName + " ");
-                Assembly[] loadedAsssemblies = { LookupAssembly(agentAssemblyFileName,Configuration.BaseDirPath) };
-                foreach (Assembly s in loadedAsssemblies)
+				console.WriteLineMessage(" \t - factory assembly: " + Path.Combine(Configuration.BaseDirPath,factoryAssemblyFileName) + " ");
+				console.WriteLineMessage("\t\t - factory type: " + factoryTypeName + " ");
+                Assembly[] factoryAssemblies = { LookupAssembly(factoryAssemblyFileName,Configuration.BaseDirPath) };
+                foreach (Assembly s in factoryAssemblies)
                 {
                     Type[] types = s.GetTypes();
                     foreach (Type t in types)
                     {
-                         if (t.FullName.Contains(agentClassName))
+                         if (t.FullName.Contains(factoryTypeName))
                         {
-                            agentFactory = (AbstractAgentFactory)s.CreateInstance(agentClassName, false, BindingFlags.CreateInstance, null, new object[] { this }, null, null);
+                            agentFactory = (AbstractAgentFactory)s.CreateInstance(factoryTypeName, false, BindingFlags.CreateInstance, null, new object[] { this }, null, null);
                             break;
                         }
                         
@@ -1235,15 +1235,13 @@ namespace AgentService.Platform {
 
 			//if this is a mobility enabled Module, we need to register the AMS resolver method to the
 			//event publisher that the module exposes
-			IPlatformModule mods;
 			Type iMobility;
 			foreach(IPlatformModule m in modules)
 			{
-				mods=m;
-				iMobility=mods.GetType().GetInterface(typeof(IMobilityModule).FullName);
+				iMobility=m.GetType().GetInterface(typeof(IMobilityModule).FullName);
 				if(iMobility!=null)
 				{
-					((IMobilityModule)mods).agentTransferred+=this.AMS.ResumeAgentTransferred;
+					((IMobilityModule)m).agentTransferred+=this.AMS.ResumeAgentTransferred;
 						break;
 				}
 			}
@@ -1506,7 +1504,7 @@ namespace AgentService.Platform {
 							if(!bCreateForResume)
 							{
 								//then call the initiate on agent.
-								agentInstance.Initiate(moveConfigFile(configFile));
+								agentInstance.Initiate(copyConfigFile(configFile));
 								//puts the agent in INITIATED state.
 								agentInstance.State=AgentState.INITIATED;
 							}
@@ -1542,7 +1540,7 @@ namespace AgentService.Platform {
 		/// put in a given dir the configurarion file of the agent
 		/// </summary>
 		/// <param name="configFile">the path of the file to copy, relative to the base dir</param>
-		protected string moveConfigFile(string configFile)
+		protected string copyConfigFile(string configFile)
 		{
 			string newFile=null;
 			if((configFile!="")&&(configFile!=null))
@@ -1581,8 +1579,7 @@ namespace AgentService.Platform {
 		/// </summary>
 		public void persistAgent(object sender,PersistenceEventArgs args)
 		{
-			IPersistenceModule moduleRef;
-			lock(moduleRef=persistence)
+			lock(persistence)
 			{
 				AgentPersistent p = args.Persistent;
 				//saves the persistence information
@@ -1629,39 +1626,39 @@ namespace AgentService.Platform {
 		/// <param name="sender">the AID of the agent</param>
 		public void onTerminateAgent(AID sender)
 		{
-			bool b = true;
-			bool b1=false;
+			bool bTerminatedProperly = true;
+			bool bDeregistered=false;
 			//Attempts to remove the aid from the DF
-			b1=DF.Deregister(sender);
-			if(!b1)
+			bDeregistered=DF.Deregister(sender);
+			if(!bDeregistered)
 			{
 				console.WriteError("Could not deregister agent {0} from DF",sender.GlobalName);
-				b=false;
+				bTerminatedProperly=false;
 			}
 
 			//Attempts to remove the aid from the MTS
-			b1=MTS.Deregister(sender);
-			if(!b1)
+			bDeregistered=MTS.Deregister(sender);
+			if(!bDeregistered)
 			{
 				console.WriteError("Could not deregister agent {0} from MTS",sender.GlobalName);
-				b=false;
+				bTerminatedProperly=false;
 			}
 
 			//Attempts to deregister the agent from the AMS
 			lock(AMS.RegisteredAgents)
 			{
-				b1=AMS.Deregister(sender,false);
+				bDeregistered=AMS.Deregister(sender,false);
 			}
-			if(!b1)
+			if(!bDeregistered)
 			{
 				console.WriteError("Could not deregister agent {0} from AMS",sender.GlobalName);
-				b=false;
+				bTerminatedProperly=false;
 			}
 
 			//release the agent from class where it has been instantiated, unless the platform stopped meanwhile
 			if(agentFactory!=null) agentFactory.ReleaseAgent(sender);
 			
-			if(!b)
+			if(!bTerminatedProperly)
 			{
 				console.WriteError("Agent ["+sender.GlobalName+"] did not terminate properly");
 			}

@@ -234,7 +234,7 @@ namespace AgentService.Platform
     [Serializable()]
     public class DefaultPlatformConsole : AgentService.Platform.IAgentConsole
     {
-        #region PlatformConsoleWriter Members
+        #region IAgentConsole Members
 
         private System.IO.TextWriter console;
 

@@ -175,13 +175,11 @@ namespace  AgentService.Platform
 		{
 			lock( this.customEventMap.SyncRoot )
 			{
-				CustomEventInfo evtToRaise = null;
 				foreach( CustomEventInfo evtInfo in this.customEventMap.Values )
 				{
 					if (evtInfo.Token == token) 
 					{
-						evtToRaise = evtInfo;
-						evtToRaise.Raise( this, args );
+						evtInfo.Raise( this, args );
 						return true;
 					}
 				}
@@ -379,7 +377,7 @@ namespace  AgentService.Platform
 				}
 				if( eventInfo.Descriptor.EventType.IsInstanceOfType( evt ) )
 				{
-					eventInfo.Absorbe( new PlatformSinkEventArgs( evtName, evt ) );
+					eventInfo.Absorb( new PlatformSinkEventArgs( evtName, evt ) );
 					return SinkStatusCodes.SinkOk;
 				}
 				return SinkStatusCodes.SinkInvalidEvent;

@@ -48,7 +48,7 @@ namespace AgentService.Platform
 		private AgentService.Platform.Configuration.FileSystem fileSystem = null;
 		private AgentService.Platform.Commands.CommandParser    cmdParser = null;
         #endregion Members
-        #region Input Ouput
+        #region Input Output
 
         /// <summary>
         /// Get the WCFServer instance if created. Else it is null
@@ -113,11 +113,11 @@ namespace AgentService.Platform
         public PlatformController
             (             
                 PlatformConsole console,
-                AgentService.Platform.Configuration.FileSystem pathMan
+                AgentService.Platform.Configuration.FileSystem fileSystem
             )
         {
             this.console = console;
-			fileSystem = pathMan;
+			this.fileSystem = fileSystem;
 		}
         /// <summary>
         /// Build a platform Controler usin the system console as default console
@@ -125,12 +125,12 @@ namespace AgentService.Platform
         /// <param name="fileSystem"></param>
         public PlatformController
             (
-                AgentService.Platform.Configuration.FileSystem pathMan
+                AgentService.Platform.Configuration.FileSystem fileSystem
             
             )
         {
             console = new PlatformConsole(System.Console.Out, System.Console.Error, System.Console.In);
-            fileSystem = pathMan;
+            this.fileSystem = fileSystem;
         }
         /// <summary>
         /// Build a platform controller using the given main console (normal writer and error writer)
@@ -144,11 +144,11 @@ namespace AgentService.Platform
                 TextWriter mainConsole,
                 TextWriter errorConsole,
                 TextReader inputConsole,
-                AgentService.Platform.Configuration.FileSystem pathMan
+                AgentService.Platform.Configuration.FileSystem fileSystem
             )
         {
             console = new PlatformConsole(mainConsole, errorConsole, inputConsole);
-            fileSystem = pathMan;
+            this.fileSystem = fileSystem;
         }
 
         /// <summary>
@@ -165,11 +165,11 @@ namespace AgentService.Platform
                 TextWriter errorConsole,
                 TextWriter warningConsole,
                 TextReader inputConsole,
-                AgentService.Platform.Configuration.FileSystem pathMan
+                AgentService.Platform.Configuration.FileSystem fileSystem
             )
         {
             console = new PlatformConsole(mainConsole,errorConsole,warningConsole,mainConsole,inputConsole);
-            fileSystem = pathMan;
+            this.fileSystem = fileSystem;
         }
         #endregion Constructors
 
@@ -364,7 +364,7 @@ namespace AgentService.Platform
 		}//end platform - uninstall
         #endregion Install Uninstall Platform
 
-        #region BindTo Start Stop Runn Restart Shutdown Platform
+        #region BindTo Start Stop Run Restart Shutdown Platform
 
         /// <summary>
         /// Binds the platform controller to a specific platform. This method must be called
@@ -592,7 +592,7 @@ namespace AgentService.Platform
             console.WriteLineMessage("Rollback done.");
         }
 
-        #endregion BindTo Start Stop Runn Restart Shutdown Platform
+        #endregion BindTo Start Stop Run Restart Shutdown Platform
         #region IO / OutputBinding
         /// <summary>
         /// Bind the platform controller to an input command stream ( eg. System.Console.In )
@@ -729,7 +729,7 @@ namespace AgentService.Platform
 		}
 
 
-		#endregion Command Execartion
+		#endregion Command Execution
 		#region Other Services
 
         public System.Exception StartRemotingService(int port, bool bSecureChannel)

@@ -98,7 +98,7 @@ namespace AgentService.Platform
 
 		public EventSinkDescriptor Descriptor { get { return descriptor; } }
 
-		public void Absorbe(PlatformSinkEventArgs args)
+		public void Absorb(PlatformSinkEventArgs args)
 		{
 			handler(this, args);
 		}
