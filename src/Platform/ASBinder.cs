@@ -15,10 +15,10 @@ namespace AgentService.Platform
 		public override Type BindToType(string assemblyName, string typeName)   
 		{
 			Type typeToDeserialize = null;   
-			string assemVer = assemblyName.Split(',')[0];
+			string assemblySimpleName = assemblyName.Split(',')[0];
 			//an assembly already loaded needs no loading
 			foreach(Assembly loaded in AppDomain.CurrentDomain.GetAssemblies())
-				if(loaded.GetName().Name == assemVer) return loaded.GetType(typeName);
+				if(loaded.GetName().Name == assemblySimpleName) return loaded.GetType(typeName);
 			
 			//Search all assemblies in the current executing directory
 			string[] files = Directory.GetFiles(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath),"*.dll");
@@ -28,7 +28,7 @@ namespace AgentService.Platform
 			
 			foreach(Assembly assem in assemblies) 
 			{     
-				if(assemVer == assem.FullName.Split(',')[0])     
+				if(assemblySimpleName == assem.FullName.Split(',')[0])     
 				{       
 					typeToDeserialize = assem.GetType(typeName);       
 					break;     

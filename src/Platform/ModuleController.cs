@@ -17,7 +17,7 @@ namespace AgentService.Platform
 	/// <para>
 	/// Created: 18/11/2004 09.32.28
 	/// </para>
-	/// <para>Peruse also: <seealso cref="IModuleController"/></para>
+	/// <para>See also: <seealso cref="IModuleController"/></para>
 	/// </remarks>
 	[Serializable]
 	public class ModuleController : IModuleController {
@@ -84,7 +84,7 @@ namespace AgentService.Platform
 		public IModuleError UpLoadAssembly(string asmPath, bool bReplaceIfExists) {
 			if (platform.State == PlatformState.READY_TO_RUN) {
 				if (!platform.Storage.AddAssembly(asmPath, bReplaceIfExists)) {
-					return (IModuleError)platform.Storage.GetLastError();
+					return platform.Storage.GetLastError();
 				}
 				else
 					return null;
@@ -99,7 +99,7 @@ namespace AgentService.Platform
 		public IModuleError RemoveAssembly(string asmPath) {
 			if (platform.State == PlatformState.READY_TO_RUN) {
 				if (!platform.Storage.RemoveAssembly(asmPath)) {
-					return (IModuleError)platform.Storage.GetLastError();
+					return platform.Storage.GetLastError();
 				}
 				else
 					return null;

@@ -15,9 +15,7 @@ namespace AgentService.Platform
 		#region IDomainPolicy Members
 		public AID GetAIDfor(AID aid, string templateName)
 		{
-			AID newAID; 
-			newAID = new AID(aid.Name, aid.HapName, false, "", aid.Addresses[0]);
-			return newAID;
+			return new AID(aid.Name, aid.HapName, false, "", aid.Addresses[0]);
 		}
 		#endregion
 	}

@@ -222,9 +222,8 @@ namespace AgentService.Platform
 
 		public AgentMessageCollection FilterMessage(AID aid, MessageFilter filter) 
 		{
-			AgentMessageCollection msgs = platform.Messaging.GetMessages(aid, 
-				                                                         filter, 0, false);
-			return msgs;
+			return platform.Messaging.GetMessages(aid, 
+				                                  filter, 0, false);
 		}
 		
 		public void ClearAllMessages() 

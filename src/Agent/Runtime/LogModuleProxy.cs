@@ -98,9 +98,9 @@ namespace AgentService.Agent.Runtime
 			get { return logmodule.IsMain; }
 		}
 
-		public bool CanSupport(string capabiltyInterface)
+		public bool CanSupport(string capabilityInterface)
 		{
-            return logmodule.CanSupport(capabiltyInterface);
+            return logmodule.CanSupport(capabilityInterface);
 		}
 
 		public IModuleError GetLastError()

@@ -35,7 +35,7 @@ namespace AgentService.Platform.AMS
         private Thread moveAgentThread;
         private SourceOfInterrupt sourceOfInterrupt;
         private AIDCollection transitAgents;
-        private Thread checkMessageQueue;
+        private Thread checkMessagesThread;
         internal ManualResetEvent checkMessagesInterruptEvent; //this is used to wake up the thread
         private ManualResetEvent moveAgentInterruptEvent;
         internal bool bTerminateCMThread;
@@ -113,8 +113,7 @@ namespace AgentService.Platform.AMS
                 }
                 else
                 {
-                    AgentServiceException ex = new AgentServiceException("Cannot register twice the same agent");
-                    throw ex;
+                    throw new AgentServiceException("Cannot register twice the same agent");
                 }
             }
         }
@@ -140,8 +139,7 @@ namespace AgentService.Platform.AMS
                     }
                     else
                     {
-                        AgentServiceException ex = new AgentServiceException("Cannot register twice the same agent");
-                        throw ex;
+                        throw new AgentServiceException("Cannot register twice the same agent");
                     }
                 }
             }
@@ -458,7 +456,7 @@ namespace AgentService.Platform.AMS
                             index = agents.IndexOf(moveRequest.AidOfAgentToMove);
                             if (index > -1)
                             {
-                                IAgent agentToMove = (IAgent)agents[index];
+                                IAgent agentToMove = agents[index];
                                 agentPersistent = agentToMove.GetPersistent();
                                 agentProfile = agentToMove.Profile;
                             }
@@ -474,18 +472,18 @@ namespace AgentService.Platform.AMS
                             if (module_iface != null)
                             {
                                 long initCounter = DateTime.Now.Ticks;
-                                bool bCounting = ((IMobilityModule)module).MoveAgent(agentProfile, agentPersistent, moveRequest.DestinationPlatform);
-                                if (bCounting)
+                                bool bMoveStarted = ((IMobilityModule)module).MoveAgent(agentProfile, agentPersistent, moveRequest.DestinationPlatform);
+                                if (bMoveStarted)
                                 {
                                     long endCounter = DateTime.Now.Ticks;
                                     long elapsedCounter = endCounter - initCounter;
                                     timeout = timeout.Subtract(new TimeSpan(elapsedCounter));
-                                    bool bWarn = false;
+                                    bool bSucceeded = false;
                                     bool bFailed = false;
                                     moveAgentInterruptEvent.WaitOne(timeout < TimeSpan.Zero ? TimeSpan.Zero : timeout, false);
                                     if (sourceOfInterrupt == SourceOfInterrupt.TransferSuccesfull)
                                     {
-                                        bWarn = true;
+                                        bSucceeded = true;
                                     }
                                     else if (sourceOfInterrupt == SourceOfInterrupt.TransferFailed)
                                     {
@@ -493,7 +491,7 @@ namespace AgentService.Platform.AMS
                                     }
                                     sourceOfInterrupt = SourceOfInterrupt.Default;
 
-                                    if (bWarn)
+                                    if (bSucceeded)
                                     {
                                         //TRANSFERT SUCCESSFUL!
                                         //--
@@ -515,7 +513,7 @@ namespace AgentService.Platform.AMS
                                                 index = agents.IndexOf(moveRequest.AidOfAgentToMove);
                                                 if (index > -1)
                                                 {
-                                                    IAgent agentToMove = (IAgent)agents[index];
+                                                    IAgent agentToMove = agents[index];
                                                     agentToMove.CommitMove(true);
                                                 }
                                             }
@@ -583,7 +581,7 @@ namespace AgentService.Platform.AMS
                     string name;
                     bool requireDomain;
                     string domain;
-                    AID methAID;
+                    AID localAID;
                     bool bFailed;
 
                     lock (messageQueue)
@@ -705,8 +703,8 @@ namespace AgentService.Platform.AMS
                                 name = sourceAID.Name;
                                 requireDomain = sourceAID.RequireDomain;
                                 domain = sourceAID.DomainName;
-                                methAID = new AID(name, platform.Configuration.PlatformDescription.Name, requireDomain, domain);
-                                this.Execute(methAID);
+                                localAID = new AID(name, platform.Configuration.PlatformDescription.Name, requireDomain, domain);
+                                this.Execute(localAID);
                                 break;
                             case TransferMessage.Abort:
                                 ticket = (int)msg.Body["ticket"];
@@ -722,18 +720,18 @@ namespace AgentService.Platform.AMS
                                 name = sourceAID.Name;
                                 requireDomain = sourceAID.RequireDomain;
                                 domain = sourceAID.DomainName;
-                                methAID = new AID(name, platform.Configuration.PlatformDescription.Name, requireDomain, domain);
+                                localAID = new AID(name, platform.Configuration.PlatformDescription.Name, requireDomain, domain);
                                 lock (transitAgents)
                                 {
-                                    if (transitAgents.Contains(methAID))
+                                    if (transitAgents.Contains(localAID))
                                     {
-                                        transitAgents.Remove(methAID);
+                                        transitAgents.Remove(localAID);
                                     }
                                     bFailed = true;
                                 }
                                 if (bFailed)
                                 {
-                                    Destroy(methAID);
+                                    Destroy(localAID);
                                 }
                                 break;
                         }
@@ -770,8 +768,7 @@ namespace AgentService.Platform.AMS
             }
             else
             {
-                Platform plt = platform;
-                lock (plt.activeHandle)
+                lock (platform.activeHandle)
                 {
                     platform.activeAgents++;
                 } 
@@ -797,7 +794,7 @@ namespace AgentService.Platform.AMS
                     
                     platform.CreateAgent(agentPersistent.AgentTypeName, agentPersistent.AID.Name, agentPersistent.ConfigFileName, true, true, agentPersistent.AID.RequireDomain, agentPersistent.AID.DomainName);
                     
-                    lock (plt.activeHandle)
+                    lock (platform.activeHandle)
                     {
                         platform.activeAgents--;
                     }
@@ -855,9 +852,9 @@ namespace AgentService.Platform.AMS
             {
                 pendingMoveRequests.Clear();
             }
-            checkMessageQueue = new Thread(new ThreadStart(CheckMessages));
-            checkMessageQueue.Name = "checkMessages";
-            checkMessageQueue.Start();
+            checkMessagesThread = new Thread(new ThreadStart(CheckMessages));
+            checkMessagesThread.Name = "checkMessages";
+            checkMessagesThread.Start();
         }
 
         public override void ResumeFrom(AgentPersistent persistent)
@@ -933,7 +930,6 @@ namespace AgentService.Platform.AMS
                 index = suspendedAgents.IndexOf(aid);
                 if (index > -1)
                 {
-                    bool bDone;
                     lock (registeredAgents)
                     {
                         suspendedAgents.Remove(aid);
@@ -945,8 +941,7 @@ namespace AgentService.Platform.AMS
                         {
                             if (registeredAgents[index].IsPersistent)
                             {
-                                bDone = platform.Persistence.PersistAgent(agent.GetPersistent());
-                                return bDone;
+                                return platform.Persistence.PersistAgent(agent.GetPersistent());
                             }
                         }
                     }
@@ -958,8 +953,7 @@ namespace AgentService.Platform.AMS
         public bool Suspend(AID aid)
         {
             int index;
-            IAgent agent;            
-            bool bDone;
+            IAgent agent;
 
             lock (agents)
             {
@@ -982,8 +976,7 @@ namespace AgentService.Platform.AMS
                             {
                                 if (registeredAgents[index].IsPersistent)
                                 {
-                                    bDone = platform.Persistence.PersistAgent(agent.GetPersistent());
-                                    return bDone;
+                                    return platform.Persistence.PersistAgent(agent.GetPersistent());
                                 }
                             }
                         }
@@ -1121,7 +1114,7 @@ namespace AgentService.Platform.AMS
             }
         }
 
-        #region IMessaging Members
+        #region Messaging
         public void DispatchMessage(AgentMessage msg)
         {
             platform.Console.Main.WriteLine("[{0}] {1} - [{2}] : {3}", 

@@ -47,9 +47,8 @@ namespace AgentService.Platform.Configuration
 
             repository = new Hashtable();
             counter = 0;
-            ASBinder b = new ASBinder();
             BinaryFormatter bf = new BinaryFormatter();
-            bf.Binder = b;
+            bf.Binder = new ASBinder();
             SerializableWrapper sw = new SerializableWrapper(counter, repository);
             bf.Serialize(s, sw);
 
@@ -112,9 +111,7 @@ namespace AgentService.Platform.Configuration
 
         public InstallationInfo GetItem(string key)
         {
-            InstallationInfo item = repository[key] as InstallationInfo;
-
-            return item;
+            return repository[key] as InstallationInfo;
         }
         public void WriteData()
         {

@@ -44,7 +44,7 @@ namespace AgentService.Platform.DF
             incomingMessageHashtable = new Hashtable();
         }
         
-        #region Research functions
+        #region Search functions
         public DFAgentDescription[] SearchAgent(ServiceDescription sd)
         {
             return doSearchAgent(sd, ServiceComparison.TypeOnly,-1);

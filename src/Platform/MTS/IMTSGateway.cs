@@ -14,7 +14,7 @@ namespace AgentService.Platform.MTS
 	/// </summary>
 	public interface IMTSGateway
 	{
-        #region[Methodsforme]
+        #region IMTSGateway Members
 		bool HasMessages(AID aid);
 
 		bool SendMessage(AgentMessage message);

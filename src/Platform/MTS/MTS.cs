@@ -55,22 +55,18 @@ namespace AgentService.Platform.MTS
         public AgentMessageCollection GetMessages(AID aid, MessageFilter filter, int max, bool bRemove)
         {
 
-            AgentMessageCollection ret = null;
             lock (this)
             {
-                ret = platform.Messaging.GetMessages(aid, filter, max, bRemove);
-                return ret;
+                return platform.Messaging.GetMessages(aid, filter, max, bRemove);
             }
         }
 
         public AgentMessage GetMessage(AID aid, MessageFilter filter, bool bRemove)
         {
 
-            AgentMessage ret = null;
             lock (this)
             {
-                ret = platform.Messaging.GetMessage(aid, filter, bRemove);
-                return ret;
+                return platform.Messaging.GetMessage(aid, filter, bRemove);
             }
         }
 

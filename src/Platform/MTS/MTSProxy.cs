@@ -33,10 +33,7 @@ namespace AgentService.Platform.MTS
 
 		public AgentMessage GetMessage(AID aid, MessageFilter filter, bool bRemove)
 		{
-			AgentMessage message = null;
-			message = mts.GetMessage(aid, filter, bRemove);
-				
-			return message;
+			return mts.GetMessage(aid, filter, bRemove);
 		}
 
 		public bool RemoveMessage(AID aid, AgentMessage message)

@@ -15,7 +15,7 @@ namespace AgentService.Platform.Modules
 
 		bool IsMain { get; }
 
-		bool CanSupport(string capabiltyInterface);
+		bool CanSupport(string capabilityInterface);
 
 		IModuleError GetLastError();
 

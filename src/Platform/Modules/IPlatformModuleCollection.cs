@@ -147,7 +147,7 @@ namespace AgentService.Platform.Modules
 		public IEnumerator GetEnumerator()
 		{
 			Reset();
-			return (IEnumerator) this;
+			return this;
 		}
 	
 #endregion
@@ -226,23 +226,23 @@ namespace AgentService.Platform.Modules
 		{
 			if (item != null)
 			{
-				int	deleted = size, naSize = size;
+				int	deleted = size, newSize = size;
 				for(int i = 0; i < size; i++)
 				{
 					if(items[i] == item && deleted == size)
 					{
 						deleted = i;
-						naSize--;
+						newSize--;
 					}
 		
 					if(deleted < i)items[deleted++] = items[i];
 				}
 
-				if(size > naSize)
+				if(size > newSize)
 				{
 					items[size - 1] = null;
 				}
-				size = naSize;
+				size = newSize;
 			}
 		}
 		

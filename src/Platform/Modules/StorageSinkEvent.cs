@@ -63,8 +63,7 @@ namespace AgentService.Platform.Modules
 
         public static EventSinkDescriptor GetDescriptor()
         {
-            EventSinkDescriptor desc = new EventSinkDescriptor("StorageSinkEvent", typeof(StorageSinkEvent));
-            return desc;
+            return new EventSinkDescriptor("StorageSinkEvent", typeof(StorageSinkEvent));
         }
     }
 }

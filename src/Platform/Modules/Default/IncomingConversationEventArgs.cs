@@ -7,12 +7,12 @@ namespace AgentService.Platform.Modules.Default
 {	
 	public class IncomingConversationEventArgs : EventArgs
 	{
-		private AID az;
+		private AID agentId;
 		
 		public AID aid
 		{
-			get { return az; }
-			set { az = value; }
+			get { return agentId; }
+			set { agentId = value; }
 		}
 
 		public IncomingConversationEventArgs(AID aid) : base()
