@@ -77,7 +77,7 @@ namespace AgentService.Platform.DF
 				agentDescriptions.Add(description);
 		}
 
-		#region IMessageHandler Members
+		#region Messaging
 
 
 		public void DispatchMessage(AgentMessage msg)
