@@ -953,7 +953,7 @@ namespace AgentService.Platform.AMS
         public bool Suspend(AID aid)
         {
             int index;
-            IAgent agent;
+            IAgent agent;            
 
             lock (agents)
             {
