@@ -1091,7 +1091,7 @@ namespace AgentService.Agent
 
         public void ReleaseKnowledge(Behaviour.Behaviour releaseBehaviour)
         {
-            lock (this)
+            lock (knowledges)
             {
                 bool throwException = true;
                 foreach (Knowledge.Knowledge pKl in knowledges)

@@ -89,7 +89,7 @@ namespace AgentService.Agent
         {
 			get 
             {
-				return null;
+				return this;
 			}
 		}
 
@@ -108,8 +108,7 @@ namespace AgentService.Agent
 		//returns the iterator
 		public IEnumerator GetEnumerator() 
         {
-			this.Reset();
-			return this;
+			return ((IEnumerable)new ArraySegment<IAgent>(this.items, 0, this.size)).GetEnumerator();
 		}
 		
 		//IEnumerator methods
@@ -151,7 +150,7 @@ namespace AgentService.Agent
             {
 				int i;
 				//creates a new dimension array, copies the references in the old 1 and releases the latter
-				IAgent[] newItems = new IAgent[this.size * this.incFactor];
+				IAgent[] newItems = new IAgent[Math.Max(this.size * this.incFactor, this.size + 1)];
 			
 				for (i = 0; i < this.size; i++) {
 					newItems[i] = this.items[i];

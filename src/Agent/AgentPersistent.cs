@@ -159,9 +159,6 @@ namespace AgentService.Agent
                         index += read;
                     }
                 }
-                catch (IOException)
-                {
-                }
                 finally
                 {
                     if (fs != null)

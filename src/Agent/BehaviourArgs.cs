@@ -31,7 +31,7 @@ namespace AgentService.Agent
         /// <summary>
         /// state obezbedjivaca
         /// </summary>
-        private Behaviour.BehaviourState State
+        public Behaviour.BehaviourState State
         {
             get { return state; }
         }

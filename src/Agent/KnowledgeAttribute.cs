@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using AgentService.Agent;
 using AgentService.Platform.AMS;
@@ -38,7 +39,7 @@ namespace AgentService.Agent
 				return false;
 			}
 			else
-				return comp.types.Equals(this.types);
+				return comp.types.SequenceEqual(this.types);
 		}
 		
 		public override int GetHashCode()
@@ -74,7 +75,7 @@ namespace AgentService.Agent
 			if (comp == null)
 				return false;
 			else
-				return comp.types.Equals(this.types);
+				return comp.types.SequenceEqual(this.types);
 		}
 		
 		public override int GetHashCode()
@@ -110,7 +111,7 @@ namespace AgentService.Agent
 			if (comp == null)
 				return false;
 			else
-				return comp.types.Equals(this.types);
+				return comp.types.SequenceEqual(this.types);
 		}
 		
 		public override int GetHashCode()

@@ -51,7 +51,7 @@ namespace AgentService.Agent {
         }
 
         public object SyncRoot {
-            get { return null; }
+            get { return this; }
         }
         #endregion
         //------------------------------------------- Methods --------------------------------------
@@ -71,8 +71,7 @@ namespace AgentService.Agent {
         }
 
         public IEnumerator GetEnumerator() {
-            Reset();
-            return this;
+            return ((IEnumerable)new ArraySegment<Type>(items, 0, size)).GetEnumerator();
         }
 
         //------------------------------------------- IEnumerator ----------------------------------
@@ -103,7 +102,7 @@ namespace AgentService.Agent {
 
             if (size >= items.Length) {
                 // We have to create other array of major capacity
-                Type[] aux = new Type[size * incFactor];
+                Type[] aux = new Type[Math.Max(size * incFactor, size + 1)];
                 int i;
                 for (i = 0; i < size; i++)
                     aux[i] = items[i];
@@ -141,7 +140,7 @@ namespace AgentService.Agent {
 
         public int IndexOf(Type item) {
             int found = -1;
-            for (int i = 0; i < size; i++)
+            for (int i = 0; i < size && found == -1; i++)
                 if (items[i] == item)
                     found = i;
             return found;

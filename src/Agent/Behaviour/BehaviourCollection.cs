@@ -103,7 +103,7 @@ namespace AgentService.Agent.Behaviour
 		/// </summary>
 		public Object SyncRoot
 		{
-			get { return null; }
+			get { return this; }
 		}
 
 
@@ -145,8 +145,7 @@ namespace AgentService.Agent.Behaviour
 		/// </summary>
 		public IEnumerator GetEnumerator()  
 		{ 
-			Reset();
-			return this;
+			return ((IEnumerable)new ArraySegment<Behaviour>(items, 0, size)).GetEnumerator();
 		}
 
 		public Object Current
@@ -242,7 +241,7 @@ namespace AgentService.Agent.Behaviour
 		{
 			Int32 idx = -1;
 
-			for(Int32 i=0; i<size; i++)
+			for(Int32 i=0; i<size && idx==-1; i++)
 				if(items[i]==item)
 					idx=i;
 

@@ -61,7 +61,7 @@ namespace AgentService.Agent.Behaviour
 
 	    public Object SyncRoot 
         {
-            get { return null; }
+            get { return this; }
         }
 
 	    public void CopyTo(Array array, int index)
@@ -90,8 +90,7 @@ namespace AgentService.Agent.Behaviour
 
 	    public IEnumerator GetEnumerator()
         {
-            Reset();
-            return this;
+            return ((IEnumerable)new ArraySegment<BehaviourPersistent>(items, 0, size)).GetEnumerator();
         }
 	    
         public Object Current 
@@ -122,7 +121,7 @@ namespace AgentService.Agent.Behaviour
             if (size >= items.Length) {
                 int i = 0;
                 BehaviourPersistent[] newItems = new
-                                  BehaviourPersistent[size * incFactor];
+                                  BehaviourPersistent[Math.Max(size * incFactor, size + 1)];
                 for (; i < size; i++)
                     newItems[i] = items[i];
                 newItems[i] = item;
@@ -184,7 +183,7 @@ namespace AgentService.Agent.Behaviour
 	    public int IndexOf(BehaviourPersistent item)
         {
             int index = - 1;
-            for (int i = 0; i < size; i++)
+            for (int i = 0; i < size && index == -1; i++)
                 if (items[i] == item)
                     index = i;
             return index;

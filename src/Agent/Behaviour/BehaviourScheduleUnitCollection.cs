@@ -86,7 +86,7 @@ namespace AgentService.Agent.Behaviour
 		/// </summary>
 		public object SyncRoot
 		{
-			get { return null; }
+			get { return this; }
 		}
 
 		/// <summary>
@@ -117,8 +117,7 @@ namespace AgentService.Agent.Behaviour
 		/// <returns>The IEnumerator to enumerate this collection</returns>
 		public IEnumerator GetEnumerator()
 		{
-			Reset();
-			return this;
+			return ((IEnumerable)new ArraySegment<BehaviourScheduleUnit>(items, 0, size)).GetEnumerator();
 		}
 
 
@@ -270,7 +269,7 @@ namespace AgentService.Agent.Behaviour
 		public int IndexOf(Behaviour item)
 		{
 			int toReturn = -1;
-			for (int i = 0; i < size; i++)
+			for (int i = 0; i < size && toReturn == -1; i++)
 				if (items[i].Equals(item))
 					toReturn = i;
 

@@ -75,7 +75,7 @@ namespace AgentService.Agent.Behaviour
 				switch(behaviour.State)
 				{
 					case BehaviourState.Ready:
-						unit = new BehaviourScheduleUnit(behaviour);
+						unit = new BehaviourScheduleUnit(behaviour,priority);
 						this.ready.Add(unit);
 						break;
 					case BehaviourState.Running:

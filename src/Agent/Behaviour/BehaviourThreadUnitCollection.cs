@@ -91,7 +91,7 @@ namespace AgentService.Agent.Behaviour
         {
 			get 
             {
-				return null;
+				return this;
 			}
 		}
 
@@ -110,8 +110,7 @@ namespace AgentService.Agent.Behaviour
 		//returns the iterator
 		public IEnumerator GetEnumerator() 
         {
-			this.Reset();
-			return this;
+			return ((IEnumerable)new ArraySegment<BehaviourThreadUnit>(this.items, 0, this.size)).GetEnumerator();
 		}
 		
 		//IEnumerator methods
@@ -144,7 +143,7 @@ namespace AgentService.Agent.Behaviour
             {
 				int i;
 				//creates a new dimension array, copies the references in the old 1 and releases the latter
-				BehaviourThreadUnit[] newItems = new BehaviourThreadUnit[this.size * this.incFactor];
+				BehaviourThreadUnit[] newItems = new BehaviourThreadUnit[Math.Max(this.size * this.incFactor, this.size + 1)];
 			
 				for (i = 0; i < this.size; i++) 
                 {
@@ -206,7 +205,7 @@ namespace AgentService.Agent.Behaviour
 		public int IndexOf(BehaviourThreadUnit item) 
         {
 			int i = -1;
-			for (int index = 0; index < this.size; index++) if (this.items[index] == item) i = index;
+			for (int index = 0; index < this.size && i == -1; index++) if (this.items[index] == item) i = index;
 			return i;
 		}
 	} // BehaviourThreadUnitCollection

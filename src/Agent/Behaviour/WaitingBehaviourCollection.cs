@@ -51,7 +51,7 @@ namespace AgentService.Agent.Behaviour {
         }
 
         public object SyncRoot {
-            get { return null; }
+            get { return this; }
         }
         #endregion
         //------------------------------------------- Methods --------------------------------------
@@ -71,8 +71,7 @@ namespace AgentService.Agent.Behaviour {
         }
 
         public IEnumerator GetEnumerator() {
-            Reset();
-            return this;
+            return ((IEnumerable)new ArraySegment<WaitingBehaviour>(items, 0, size)).GetEnumerator();
         }
 
         //------------------------------------------- IEnumerator ----------------------------------
@@ -103,7 +102,7 @@ namespace AgentService.Agent.Behaviour {
 
             if (size >= items.Length) {
                 // We have to create other array of major capacity
-                WaitingBehaviour[] aux = new WaitingBehaviour[size * incFactor];
+                WaitingBehaviour[] aux = new WaitingBehaviour[Math.Max(size * incFactor, size + 1)];
                 int i;
                 for (i = 0; i < size; i++)
                     aux[i] = items[i];
@@ -149,7 +148,7 @@ namespace AgentService.Agent.Behaviour {
 
         public int IndexOf(WaitingBehaviour item) {
             int found = -1;
-            for (int i = 0; i < size; i++)
+            for (int i = 0; i < size && found == -1; i++)
                 if (items[i] == item)
                     found = i;
             return found;

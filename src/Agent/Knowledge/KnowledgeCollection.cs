@@ -51,7 +51,7 @@ namespace AgentService.Agent.Knowledge {
         }
 
         public object SyncRoot {
-            get { return null; }
+            get { return this; }
         }
         #endregion
         //------------------------------------------- Methods --------------------------------------
@@ -71,8 +71,7 @@ namespace AgentService.Agent.Knowledge {
         }
 
         public IEnumerator GetEnumerator() {
-            Reset();
-            return this;
+            return ((IEnumerable)new ArraySegment<Knowledge>(items, 0, size)).GetEnumerator();
         }
 
         //------------------------------------------- IEnumerator ----------------------------------
@@ -103,7 +102,7 @@ namespace AgentService.Agent.Knowledge {
 
             if (size >= items.Length) {
                 // We have to create other array of major capacity
-                Knowledge[] aux = new Knowledge[size * incFactor];
+                Knowledge[] aux = new Knowledge[Math.Max(size * incFactor, size + 1)];
                 int i;
                 for (i = 0; i < size; i++)
                     aux[i] = items[i];
@@ -141,7 +140,7 @@ namespace AgentService.Agent.Knowledge {
 
         public int IndexOf(Knowledge item) {
             int found = -1;
-            for (int i = 0; i < size; i++)
+            for (int i = 0; i < size && found == -1; i++)
                 if (items[i] == item)
                     found = i;
             return found;

@@ -70,7 +70,7 @@ namespace AgentService.Agent.Knowledge
         {
             get
             {
-                return null;
+                return this;
             }
         }
 
@@ -139,7 +139,7 @@ namespace AgentService.Agent.Knowledge
                 // occorre gestire la cresita
 
                 // creiamo l'array di oggetti per il resize
-                KnowledgePersistent[] newItems = new KnowledgePersistent[size * incFactor];
+                KnowledgePersistent[] newItems = new KnowledgePersistent[Math.Max(size * incFactor, size + 1)];
 
                 // eseguiamo la copia degli oggetti nel nuovo array (N.B i vecchi sono quelli da 0 a size - 1)
                 int i = 0;
@@ -198,7 +198,7 @@ namespace AgentService.Agent.Knowledge
         public int IndexOf(KnowledgePersistent item)
         {
             int idx = -1;
-            for (int i = 0; i < size; i++)
+            for (int i = 0; i < size && idx == -1; i++)
                 if (items[i] == item)
                     idx = i;
             return idx;
