@@ -52,6 +52,8 @@ namespace AgentService.Agent.Runtime
 					Bind(null);
 					platform.Console.WriteLineMessage("Created agent [Name: " + aid.Name + "] in AppDomain [" + Thread.GetDomain().FriendlyName + "]");	
 				}
+				else
+					throw new AgentException(TemplateName + " is not an agent template");
 			}
 			catch(Exception e)
 			{

@@ -507,8 +507,12 @@ namespace AgentService.Agent.Runtime
                                 }
                                 else if (body.Verb == ConversationProtocol.Close)
                                 {
-                                    msgClient.RemoveMessage(msg);
-                                    msgClient.RemoveConversation(this);
+                                    lock (this)
+                                    {
+                                        state = ConversationState.CLOSED;
+                                        msgClient.RemoveConversation(this);
+                                    }
+                                    return;
                                 }
                             }
                             else { /* not a true message */ }

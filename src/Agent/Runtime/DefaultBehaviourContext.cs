@@ -339,8 +339,8 @@ namespace AgentService.Agent.Runtime{
                         handleAux = handleAux1;
                         handleAux.Wait();
                         handle = handleAux;
+                        break;
                     }
-                    break;
                 }
 
                 if (handleAux != null)

@@ -51,7 +51,7 @@ namespace AgentService.Agent.Runtime
 				throw new ArgumentNullException("aid", "AID cannot be null");
 			this.aid = aid;
 
-			string filePath = string.Format(Path.Combine(loggingPath, aid.GlobalName + this.loggingModule.LogExtension));
+			string filePath = Path.Combine(loggingPath, aid.GlobalName + this.loggingModule.LogExtension);
 			// 2nd argument is true to append data after this file
 			writer = new StreamWriter(filePath, true);
 

@@ -636,7 +636,7 @@ namespace AgentService.Agent.Runtime
 		{
             // bPollingStopped is a boolean that indicates
             // whether the polling thread was started or not
-            if (aid.Equals(this.aid) && !this.bPollingStopped)
+            if (sender.Equals(this.aid) && !this.bPollingStopped)
             {
                 // setto il flag
                 bSnoop = false;

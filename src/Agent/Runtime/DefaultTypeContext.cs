@@ -39,7 +39,7 @@ namespace AgentService.Agent.Runtime
 			{				
 				for (int i = 0; i < types.Length; i++)
 				{
-					if (types[i].BaseType == typeof(Behaviour.Behaviour))
+					if (types[i].IsSubclassOf(typeof(Behaviour.Behaviour)))
 					{
 						TypeDescriptor descriptor = new TypeDescriptor(types[i]);
 						agent.BehaviourTypes.Add(descriptor);
@@ -54,7 +54,7 @@ namespace AgentService.Agent.Runtime
 			{
 				for (int i = 0; i < types.Length; i++)
 				{
-					if (types[i].BaseType == typeof(Knowledge.Knowledge))
+					if (types[i].IsSubclassOf(typeof(Knowledge.Knowledge)))
 					{
 						TypeDescriptor descriptor = new TypeDescriptor(types[i]);
 						agent.KnowledgeTypes.Add(descriptor);

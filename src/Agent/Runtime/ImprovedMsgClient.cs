@@ -197,7 +197,7 @@ namespace AgentService.Agent.Runtime
         /// </summary>
         private void stopConversations(AID sender)
         {
-            if (aid.Equals(this.aid))
+            if (sender.Equals(this.aid))
             {
                 // the polling thread must be stopped
                 if (bPollingStopped == false)

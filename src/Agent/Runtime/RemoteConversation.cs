@@ -469,8 +469,12 @@ namespace AgentService.Agent.Runtime
 								}
 								else if(tmpBody.Verb == ConversationProtocol.Close)
 								{
-									this.msgClient.RemoveMessage(this.owner,tmpMsg);
-									this.msgClient.RemoveConversation(this.owner,this.convId);
+									lock(this)
+									{
+										this.state = ConversationState.Closed;
+										this.msgClient.RemoveConversation(this.owner,this.convId);
+										return;
+									}
 								}
 							}
 						}

@@ -60,7 +60,8 @@ namespace AgentService.Agent.Runtime
                 string idpwd = xuser.Attribute("password").Value;
                 if (user.Equals(iduser) && pwd.Equals(idpwd))
                 {
-                    RegisteredAID.Add(platID,new List<AID>());
+                    lock (RegisteredAID)
+                        if (!RegisteredAID.Contains(platID)) RegisteredAID.Add(platID,new List<AID>());
                     return this.rmevd.AddPlatform(platID);
                 }
             }
@@ -69,13 +70,15 @@ namespace AgentService.Agent.Runtime
 
         public bool DeregisterPlatform(string platID)
         {
-            if (RegisteredAID.Contains(platID)) RegisteredAID.Remove(platID);
+            lock (RegisteredAID)
+                if (RegisteredAID.Contains(platID)) RegisteredAID.Remove(platID);
             return rmevd.RemovePlatform(platID);
         }
 
         public bool RegisterMobile(AID aid,string platID)
         {
-            ((List<AID>)RegisteredAID[platID]).Add(aid);
+            lock (RegisteredAID)
+                ((List<AID>)RegisteredAID[platID]).Add(aid);
             bool br1 = aMS.RegisterMobile(aid);
             bool br2 = mts.Register(aid);
             bool br3 = rmsgc.RegisterAgent(aid);
@@ -91,7 +94,8 @@ namespace AgentService.Agent.Runtime
 
         public bool DeregisterMobile(AID aid, string platID)
         {
-            ((List<AID>)RegisteredAID[platID]).Remove(aid);
+            lock (RegisteredAID)
+                ((List<AID>)RegisteredAID[platID]).Remove(aid);
             bool br4 = this.rmevd.DeRegisterAgent(aid,platID);
             bool br1 = aMS.DeregisterMobile(aid);
             bool br2 = mts.Deregister(aid);
@@ -130,9 +134,11 @@ namespace AgentService.Agent.Runtime
                     }
                     foreach (string key in toRemove)
                     {
-                        RegisteredAID.Remove(key);
+                        lock (RegisteredAID)
+                            RegisteredAID.Remove(key);
                         DeregisterPlatform(key);
-                        rmevd.Timings.Remove(key);
+                        lock (rmevd.Timings)
+                            rmevd.Timings.Remove(key);
                     }
                     toRemove.Clear();
                     Thread.Sleep(this.checkTime * 1000);

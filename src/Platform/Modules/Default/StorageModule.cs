@@ -209,7 +209,7 @@ namespace AgentService.Platform.Modules.Default
 
 		public BehaviourDescriptor[] GetStoredBehavioursFor(string assemblyname)
 		{
-			return types(assemblyname, t => t.BaseType == typeof(Behaviour), t => new BehaviourDescriptor(t));
+			return types(assemblyname, t => t.IsSubclassOf(typeof(Behaviour)), t => new BehaviourDescriptor(t));
 		}
 
 		public KnowledgeDescriptor[] GetStoredKnowledges()
@@ -219,7 +219,7 @@ namespace AgentService.Platform.Modules.Default
 
 		public KnowledgeDescriptor[] GetStoredKnowledgesFor(string assemblyname)
 		{
-			return types(assemblyname, t => t.BaseType == typeof(AgentService.Agent.Knowledge.Knowledge), t => new KnowledgeDescriptor(t));
+			return types(assemblyname, t => t.IsSubclassOf(typeof(AgentService.Agent.Knowledge.Knowledge)), t => new KnowledgeDescriptor(t));
 		}
 	}
 }
