@@ -1024,6 +1024,7 @@ namespace AgentService.Platform {
 		internal bool LoadAdditionalModules()
 		{
 			bool bStatus=false;
+			bool bAllAttached=true;
 			modules=new IPlatformModule[conf.AdditionalModules.Length];
 			if(modules.Length==0)
 			{
@@ -1056,6 +1057,7 @@ namespace AgentService.Platform {
 					}
 					if(!bStatus)
 					{
+						bAllAttached=false;
 						IModuleError error = modules[i].GetLastError();
 						console.AppendMessage(".. [ERROR]");
 						console.WriteError(string.Format("Could not attach Module[{0}] : {1}",error.OriginatingModule.Name,error.Description));
@@ -1067,11 +1069,12 @@ namespace AgentService.Platform {
 				}
 				else
 				{
+					bAllAttached=false;
 					console.AppendMessage(".. [ERROR]");
 				}
 			}
 			repository.Resume();
-			return bStatus;
+			return bAllAttached;
 		}
 		
 		/// <summary>
@@ -1081,6 +1084,7 @@ namespace AgentService.Platform {
 		internal bool UnloadAdditionalModules()
 		{
 			bool bStatus=false;
+			bool bAllDetached=true;
 			if(modules.Length==0)
 			{
 				console.WriteLineMessage("\t\t- No Additional Modules to Unload");
@@ -1094,6 +1098,7 @@ namespace AgentService.Platform {
 					bStatus =modules[i].Detach();
 					if(!bStatus)
 					{
+						bAllDetached=false;
 						IModuleError error = modules[i].GetLastError();
 						console.WriteError(string.Format("Could not detach Module[{0}] : {1}",error.OriginatingModule.Name,error.Description));
 						console.AppendMessage(".. [ERROR]");
@@ -1104,7 +1109,7 @@ namespace AgentService.Platform {
 					}
 				}
 			}
-			return bStatus;
+			return bAllDetached;
 		}
 
 		/// <summary>
@@ -1464,7 +1469,7 @@ namespace AgentService.Platform {
 		                       bool bDomain)
 		{
 			return CreateAgent(agentTemplate, agentName 
-			                   ,configFile,  bPersist,false, bDomain,"");
+			                   ,configFile,  bPersist,bCreateForResume, bDomain,"");
 		}
 		
 		/// <summary>

@@ -760,7 +760,7 @@ namespace AgentService.Platform
             try
 			{
 				//must also unregister the channel, not only the remoting service
-				ChannelServices.UnregisterChannel(platformChannel);
+				if (platformChannel != null) ChannelServices.UnregisterChannel(platformChannel);
 				return null;
 			}
 			catch(System.Runtime.Remoting.RemotingException rex)

@@ -90,6 +90,7 @@ namespace AgentService.Platform
 		{
 			int Num, nIndex;
 			IAgent pAgent;
+			bool bRes = true;
 			foreach(AID aid in aids) 
 			{
 				try 
@@ -119,9 +120,10 @@ namespace AgentService.Platform
 				catch(Exception e) 
 				{
 					Console.WriteLine(e.Message+ " "+e.StackTrace);
+					bRes = false;
 				}
 			}			
-			return true;
+			return bRes;
 		}
 		
 		public void KillEmAll() 
@@ -132,10 +134,10 @@ namespace AgentService.Platform
 
 		public bool SuspendAgent(params AID[] aids) 
 		{
-			bool bRes = false;
+			bool bRes = true;
 			foreach(AID aid in aids) 
 			{
-				bRes = platform.AMS.Suspend(aid);
+				bRes = platform.AMS.Suspend(aid) && bRes;
 			}
 			return bRes;
 		}
@@ -152,7 +154,7 @@ namespace AgentService.Platform
 			bool bRes = true;
 			foreach(AID aid in aids) 
 			{
-				bRes = bRes && platform.AMS.WakeUp(aid);
+				bRes = platform.AMS.WakeUp(aid) && bRes;
 			}
 			return bRes;
 		}

@@ -126,16 +126,16 @@ namespace AgentService.Platform.Configuration
         #region private methods
         private void serializeRepository()
         {
-            Stream s = System.IO.File.Open(file, FileMode.Create, FileAccess.ReadWrite);
+            MemoryStream s = new MemoryStream();
             BinaryFormatter bf = new BinaryFormatter();
             bf.Binder = new ASBinder();
             SerializableWrapper sw = new SerializableWrapper(counter, repository);
             bf.Serialize(s, sw);
-            s.Close();
+            System.IO.File.WriteAllBytes(file, s.ToArray());
         }
         private void deserializeRepository()
         {
-            Stream s = System.IO.File.Open(file, FileMode.Open, FileAccess.Read);
+            Stream s = new MemoryStream(System.IO.File.ReadAllBytes(file));
             BinaryFormatter bf = new BinaryFormatter();
             bf.Binder = new ASBinder();
             SerializableWrapper sw = (SerializableWrapper)bf.Deserialize(s);

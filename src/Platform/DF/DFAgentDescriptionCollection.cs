@@ -81,7 +81,7 @@ namespace AgentService.Platform.DF
 		}
 		public object SyncRoot
 		{
-			get {return null;}
+			get {return this;}
 		}
 		public void CopyTo(Array array, int index)
 		{
@@ -98,8 +98,7 @@ namespace AgentService.Platform.DF
         #region IEnumerable Members
 		public IEnumerator GetEnumerator()
 		{
-			Reset();
-			return this;
+			return ((IEnumerable)new ArraySegment<DFAgentDescription>(items, 0, size)).GetEnumerator();
 		}
         #endregion
         #region IEnumerator Members
@@ -169,7 +168,7 @@ namespace AgentService.Platform.DF
 			{
 				// need to grow the array
 				int i = 0;
-				DFAgentDescription[] newItems = new DFAgentDescription[size * incFactor];
+				DFAgentDescription[] newItems = new DFAgentDescription[Math.Max(size * incFactor, size + 1)];
 				for (; i < size; i++)
 					newItems[i] = items[i];
 				newItems[i] = item;
@@ -297,7 +296,7 @@ namespace AgentService.Platform.DF
 		public int IndexOf(DFAgentDescription item)
 		{
 			int ret = -1;
-			for (int i = 0; i < size; i++)
+			for (int i = 0; i < size && ret == -1; i++)
 				if (items[i] == item)
 					ret = i;
 			return ret;

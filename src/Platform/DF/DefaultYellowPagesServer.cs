@@ -38,10 +38,10 @@ namespace AgentService.Platform.DF
             this.descriptions = descriptions;
             this.platform = platform;
             this.df = df;
-            CreateDFQueue();
             ReadConfigFile();
             remoteAgentDescriptionHashtable = new Hashtable();
             incomingMessageHashtable = new Hashtable();
+            CreateDFQueue();
         }
         
         #region Search functions
@@ -217,8 +217,11 @@ namespace AgentService.Platform.DF
             DFAgentDescription[] localDFAgentDescriptions = new DFAgentDescription[0];
             DFAgentDescription[] remoteDFAgentDescriptions = localDFAgentDescriptions;
             Federation platforms = DeSerializeFederationData();
-            incomingMessageHashtable.Add(body.TransactionID, new AutoResetEvent(false));
-            remoteAgentDescriptionHashtable.Add(body.TransactionID, new Collection<DFAgentDescription[]>());
+            lock (incomingMessageHashtable)
+            {
+                incomingMessageHashtable.Add(body.TransactionID, new AutoResetEvent(false));
+                remoteAgentDescriptionHashtable.Add(body.TransactionID, new Collection<DFAgentDescription[]>());
+            }
             int sentMessage = 0;
             foreach (RemotePlatform platform in platforms.Platforms)
             {
@@ -244,6 +247,7 @@ namespace AgentService.Platform.DF
             for (int i = 0; i < sentMessage; i++)
             {
                 ((AutoResetEvent)incomingMessageHashtable[body.TransactionID]).WaitOne(waitTime, true);
+                lock (incomingMessageHashtable)
                 if (((Collection<DFAgentDescription[]>)remoteAgentDescriptionHashtable[body.TransactionID]).Count == 0)
                 {
                     continue;
@@ -258,8 +262,11 @@ namespace AgentService.Platform.DF
                     continue;
                 }
             }
-            incomingMessageHashtable.Remove(body.TransactionID);
-            remoteAgentDescriptionHashtable.Remove(body.TransactionID);
+            lock (incomingMessageHashtable)
+            {
+                incomingMessageHashtable.Remove(body.TransactionID);
+                remoteAgentDescriptionHashtable.Remove(body.TransactionID);
+            }
             return remoteDFAgentDescriptions;
         }
 
@@ -420,7 +427,7 @@ namespace AgentService.Platform.DF
                         message.Body.Add("content", reply);
                         platform.Messaging.SendMessage(message);
                     }
-                    else
+                    else lock (incomingMessageHashtable)
                     {
                         Collection<DFAgentDescription[]> pending = remoteAgentDescriptionHashtable[dfmessage.TransactionID] as Collection<DFAgentDescription[]>;
                         AutoResetEvent signal = incomingMessageHashtable[dfmessage.TransactionID] as AutoResetEvent;

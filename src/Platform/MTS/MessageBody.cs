@@ -86,8 +86,8 @@ namespace AgentService.Platform.MTS
 		/// </summary>
 		public void Add(MessageBodyItem item) { List.Add(item); }
 		/// <summary>
-		/// Adds the items of another collection
+		/// Adds copies of the items of another collection
 		/// </summary>
-		public void AddRange(MessageBodyItemCollection other) { InnerList.AddRange(other.InnerList); }
+		public void AddRange(MessageBodyItemCollection other) { foreach (MessageBodyItem item in other) List.Add(new MessageBodyItem(item.Key, item.Value)); }
 	}
 }

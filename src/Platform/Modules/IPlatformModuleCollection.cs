@@ -110,7 +110,7 @@ namespace AgentService.Platform.Modules
 		{ 
 			get
 			{ 
-				return null; 
+				return this; 
 			} 
 		}
 		
@@ -146,8 +146,7 @@ namespace AgentService.Platform.Modules
 		/// <returns>System.Collections.ICollection.GetEnumerator</returns>
 		public IEnumerator GetEnumerator()
 		{
-			Reset();
-			return this;
+			return ((IEnumerable)new ArraySegment<IPlatformModule>(items, 0, size)).GetEnumerator();
 		}
 	
 #endregion
@@ -275,7 +274,7 @@ namespace AgentService.Platform.Modules
 		{
 			int ret = -1;
 			
-			for (int i = 0 ; i < size ; i++)
+			for (int i = 0 ; i < size && ret == -1 ; i++)
 				if (items[i] == item)
 					ret = i;
 				

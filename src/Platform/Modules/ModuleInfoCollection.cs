@@ -61,7 +61,7 @@ namespace AgentService.Platform.Modules {
 
 		public bool IsSynchronized { get { return false; } }
 
-		public object SyncRoot { get { return null; } }
+		public object SyncRoot { get { return this; } }
 
 		public void CopyTo(Array array, int index) {
 			if (array == null) throw new ArgumentNullException("array", "the argument cannot be null");
@@ -80,8 +80,7 @@ namespace AgentService.Platform.Modules {
 		#region IEnumerable Members
 
 		public System.Collections.IEnumerator GetEnumerator() {
-			Reset();
-			return this;
+			return ((System.Collections.IEnumerable)new ArraySegment<ModuleInfo>(items, 0, size)).GetEnumerator();
 		}
 
 		#endregion
@@ -109,7 +108,7 @@ namespace AgentService.Platform.Modules {
 			// check if the collection have space for the item
 			if (size >= items.Length) {
 				// space is finished
-				ModuleInfo[] newitems = new ModuleInfo[size * incFactor];
+				ModuleInfo[] newitems = new ModuleInfo[Math.Max(size * incFactor, size + 1)];
 				// copy the previous elements
 				int index;
 				for (index = 0; index < size; index++)
@@ -172,7 +171,7 @@ namespace AgentService.Platform.Modules {
 		/// </remarks>
 		public int IndexOf(ModuleInfo item) {
 			int index = -1;
-			for (int i = 0; i < size; i++)
+			for (int i = 0; i < size && index == -1; i++)
 				if (items[i] == item) index = i;
 			return index;
 		}

@@ -40,8 +40,9 @@ namespace AgentService.Platform.Modules.Default
 			{
 				lock (fileLock)
 				{
-					using (FileStream s = File.Create(fileOf(agent.AID)))
-						new BinaryFormatter().Serialize(s, agent);
+					MemoryStream s = new MemoryStream();
+					new BinaryFormatter().Serialize(s, agent);
+					File.WriteAllBytes(fileOf(agent.AID), s.ToArray());
 				}
 				return true;
 			}
